@@ -6,7 +6,7 @@ namespace BeldeRia.Core.Abstractions;
 
 public enum AppTheme
 {
-    Default = 0,
+    System = 0,
     Light = 1,
     Dark = 2,
 }

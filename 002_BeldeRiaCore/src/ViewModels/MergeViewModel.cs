@@ -558,7 +558,7 @@ public partial class MergeViewModel : ViewModelBase
 
         try
         {
-            await Task.Run(() => _pdfService.MergePdfs(filePaths, outputPath, includeBookmarks: true));
+            await Task.Run(() => _pdfService.MergePdfs(filePaths, outputPath, File.Exists(outputPath)));
 
             var message = TL("Merge complete");
             // Free-trial sessions append a second line built from a non-premium, branding-required

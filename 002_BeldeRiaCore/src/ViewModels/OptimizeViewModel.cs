@@ -321,7 +321,7 @@ public partial class OptimizeViewModel : ViewModelBase
         }
 
         var profile = SelectedLevel == OptimizationLevel.Extreme
-            ? FreemiumOptimizationProfile.ExtremeCompression
+            ? FreemiumOptimizationProfile.Extreme
             : FreemiumOptimizationProfile.Standard;
         var decision = FreemiumPolicy.EvaluateOptimize(InputPath, SelectedFile?.PageCount, profile);
         if (!decision.IsAllowed)
@@ -385,7 +385,7 @@ public partial class OptimizeViewModel : ViewModelBase
                 InputPath,
                 SelectedFile?.PageCount,
                 SelectedLevel == OptimizationLevel.Extreme
-                    ? FreemiumOptimizationProfile.ExtremeCompression
+                    ? FreemiumOptimizationProfile.Extreme
                     : FreemiumOptimizationProfile.Standard);
             var resultNote = FreemiumPolicy.BuildResultNote(FreemiumFeature.Optimize, optimizeDecision);
             if (!string.IsNullOrWhiteSpace(resultNote))

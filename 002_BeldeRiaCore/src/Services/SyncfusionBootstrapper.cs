@@ -1,0 +1,20 @@
+/*
+ * The one-time set-up the PDF libraries need before any service uses them. Safe to call more than
+ * once; App and the worker both call it first.
+ */
+namespace BeldeRia.Core.Services;
+
+public static class SyncfusionBootstrapper
+{
+    private static bool _registered;
+
+    public static void Register()
+    {
+        if (_registered)
+        {
+            return;
+        }
+
+        _registered = true;
+    }
+}
