@@ -4,7 +4,7 @@ using Avalonia.Markup.Xaml;
 
 namespace BeldeRia.Avalonia.Controls;
 
-public class SectionCard : UserControl
+public partial class SectionCard : UserControl
 {
 	public SectionCard()
 	{
@@ -29,11 +29,4 @@ public class SectionCard : UserControl
 		set => SetValue(DescriptionProperty, value);
 	}
 
-	[System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.1.0")]
-	[System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-	public void InitializeComponent(bool loadXaml = true)
-	{
-		if (loadXaml)
-			AvaloniaXamlLoader.Load(this);
-	}
 }

@@ -8,7 +8,7 @@ using Avalonia.Markup.Xaml;
 
 namespace BeldeRia.Avalonia.Controls
 {
-    public class StatBadge : UserControl
+    public partial class StatBadge : UserControl
     {
         public StatBadge()
         {
@@ -33,17 +33,6 @@ namespace BeldeRia.Avalonia.Controls
         {
             get { return GetValue<string>(ValueProperty); }
             set { SetValue<string>(ValueProperty, value); }
-        }
-
-        /// <summary>
-        /// With loadXaml false, no card or text blocks are created.
-        /// </summary>
-        public void InitializeComponent(bool loadXaml = true)
-        {
-        if (loadXaml)
-        {
-        AvaloniaXamlLoader.Load(this);
-        }
         }
     }
 }

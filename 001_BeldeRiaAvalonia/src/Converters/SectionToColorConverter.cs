@@ -1,5 +1,5 @@
 /*
- * Maps each navigation section to a fixed accent Color for bindings. Inspect and ConvertPdf share
+ * Maps each navigation section to a fixed accent Color for bindings. Metadata and Convert share
  * one value, and any unlisted section or non-section value gets the same fallback colour.
  * ConvertBack is unsupported.
  */
@@ -23,14 +23,14 @@ public class SectionToColorConverter : IValueConverter
             // section not listed here.
             return section switch
             {
-                AppSection.Inspect => Color.Parse("#3B82F6"),
-                AppSection.Assemble => Color.Parse("#6366F1"),
+                AppSection.Metadata => Color.Parse("#3B82F6"),
+                AppSection.Split => Color.Parse("#6366F1"),
 
-                AppSection.MergeFiles => Color.Parse("#10B981"),
-                AppSection.ConvertImage => Color.Parse("#F59E0B"),
-                AppSection.ConvertPdf => Color.Parse("#3B82F6"),
+                AppSection.Merge => Color.Parse("#10B981"),
+                AppSection.Images => Color.Parse("#F59E0B"),
+                AppSection.Convert => Color.Parse("#3B82F6"),
 
-                AppSection.OrganizePages => Color.Parse("#8B5CF6"),
+                AppSection.Reorder => Color.Parse("#8B5CF6"),
                 AppSection.RemovePages => Color.Parse("#EF4444"),
 
                 _ => Color.Parse("#64748B")

@@ -12,6 +12,6 @@ public partial class Inputs : Styles
 {
     public Inputs()
     {
-        InitializeComponent();
+        AvaloniaXamlLoader.Load(this);
     }
 }
