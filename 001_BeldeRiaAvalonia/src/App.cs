@@ -111,7 +111,7 @@ public class App : Application
         // instance that Current held at that moment.
         collection.AddSingleton(_ => LicenseService.Current);
         collection.AddSingleton(_ => FreemiumPolicyService.Current);
-        collection.AddSingleton<AppBusyState>();
+        collection.AddSingleton(_ => AppBusyState.Current);
         collection.AddSingleton<INavigationService, NavigationService>();
         collection.AddSingleton<IDialogService, DialogService>();
         collection.AddSingleton<IFilePickerService, FilePickerService>();

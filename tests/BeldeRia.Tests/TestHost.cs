@@ -1,0 +1,94 @@
+// Starts the program's own App headless once for the whole test run, keeps app data in a temp
+// folder, and gives tests the container App built. Pickers and dialogs are the only parts a test
+// answers itself: they are handed to a view model next to what the container resolves.
+using System.Runtime.CompilerServices;
+using Avalonia;
+using Avalonia.Headless;
+using BeldeRia.Avalonia;
+using BeldeRia.Core.Abstractions;
+using Microsoft.Extensions.DependencyInjection;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+
+[assembly: AvaloniaTestApplication(typeof(BeldeRia.Tests.TestHost))]
+
+namespace BeldeRia.Tests;
+
+public static class TestHost
+{
+    [ModuleInitializer]
+    internal static void UseTempAppData()
+    {
+        var dataHome = Path.Combine(Path.GetTempPath(), "belderia-tests-" + Environment.ProcessId);
+        Directory.CreateDirectory(dataHome);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+    }
+
+    public static AppBuilder BuildAvaloniaApp()
+        => AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+
+    public static IServiceProvider Services => ((App)Application.Current!).Services!;
+
+    /// <summary>A view model as the container builds it, with the given pickers or dialogs in place of the real ones.</summary>
+    public static T Create<T>(params object[] answers) => ActivatorUtilities.CreateInstance<T>(Services, answers);
+
+    public static string NewFolder()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "belderia-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        return path;
+    }
+
+    /// <summary>Writes a PDF with one page per size (in points), each showing "Page n".</summary>
+    public static string MakePdf(string path, params (double Width, double Height)[] pageSizes)
+    {
+        using var document = new PdfDocument();
+        var font = new XFont("DejaVu Sans", 24);
+        for (var i = 0; i < pageSizes.Length; i++)
+        {
+            var page = document.AddPage();
+            page.Width = XUnit.FromPoint(pageSizes[i].Width);
+            page.Height = XUnit.FromPoint(pageSizes[i].Height);
+            using var graphics = XGraphics.FromPdfPage(page);
+            graphics.DrawString($"Page {i + 1}", font, XBrushes.Black, new XPoint(40, 80));
+        }
+
+        document.Save(path);
+        return path;
+    }
+
+    public static string MakePdf(string path, int pageCount)
+        => MakePdf(path, Enumerable.Repeat((595.0, 842.0), pageCount).ToArray());
+}
+
+/// <summary>Answers each pick with the next queued answer (null or empty when none is left).</summary>
+public sealed class AnsweringPicker : IFilePickerService
+{
+    private readonly Queue<object?> _answers;
+
+    public AnsweringPicker(params object?[] answers) => _answers = new Queue<object?>(answers);
+
+    private IReadOnlyList<string> Many() => _answers.Count > 0 && _answers.Dequeue() is IReadOnlyList<string> list ? list : [];
+    private string? One() => _answers.Count > 0 ? _answers.Dequeue() as string : null;
+
+    public Task<IReadOnlyList<string>> PickPdfFilesAsync() => Task.FromResult(Many());
+    public Task<IReadOnlyList<string>> PickImageFilesAsync() => Task.FromResult(Many());
+    public Task<IReadOnlyList<string>> PickOcrSourceFilesAsync() => Task.FromResult(Many());
+    public Task<string?> PickPdfFileAsync() => Task.FromResult(One());
+    public Task<string?> PickFolderAsync(string? suggestedStartLocation = null) => Task.FromResult(One());
+    public Task<string?> PickSavePdfFileAsync(string suggestedFileName, string? suggestedStartLocation = null, string title = "Save PDF") => Task.FromResult(One());
+    public Task<string?> PickSaveDocxFileAsync(string suggestedFileName, string? suggestedStartLocation = null, string title = "Save Word Document") => Task.FromResult(One());
+}
+
+/// <summary>Answers every existing-file question with the same choice and records what was shown.</summary>
+public sealed class AnsweringDialog(ExistingFileResolution answer = ExistingFileResolution.Overwrite) : IDialogService
+{
+    public List<string> Shown { get; } = [];
+
+    public Task ShowInfoAsync(string title, string message) { Shown.Add(message); return Task.CompletedTask; }
+    public Task ShowErrorAsync(string title, string message) { Shown.Add(message); return Task.CompletedTask; }
+    public Task ShowSuccessAsync(string title, string message, string? outputPath = null) { Shown.Add(message); return Task.CompletedTask; }
+    public Task ShowMergeCompletedAsync(string outputPath) { Shown.Add(outputPath); return Task.CompletedTask; }
+    public Task<ExistingFileResolution> ConfirmExistingFileAsync(string filePath) => Task.FromResult(answer);
+    public Task<ExistingFileResolution> ConfirmExistingFilesAsync(string outputFolder, int conflictCount, string samplePath) => Task.FromResult(answer);
+}
