@@ -65,11 +65,12 @@ public class LicenseService
     private const string LicenseFileName = "license.key";
 
     /// <summary>
-    /// Relative request paths such as activate are resolved against this base address.
+    /// Relative request paths such as activate are resolved against this base address; the
+    /// BELDERIA_ACTIVATION_URL environment variable points it at another activation server.
     /// </summary>
     private readonly HttpClient _httpClient = new HttpClient
     {
-        BaseAddress = new Uri("https://activation.example/api/v1/")
+        BaseAddress = new Uri(Environment.GetEnvironmentVariable("BELDERIA_ACTIVATION_URL") ?? "https://activation.example/api/v1/")
     };
 
     private LicenseService()
