@@ -2,8 +2,8 @@
  * Builds the OCR queue screen in code and connects it to an ImageOcrViewModel taken from
  * DataContext. Pointer handlers let the user reorder the queue by dragging. A press on a drag
  * handle arms the drag, movement past a small threshold starts it, and the target index travels in
- * FilesBox.Tag as "insert:N" until release, which calls MoveFile. Drop handlers pass external file
- * and folder paths to the view model. Width changes switch between a wide and a compact layout.
+ * FilesBox.Tag as "insert:N" until release, which calls MoveFile. The drag-over check accepts
+ * supported files and folders holding them. Width changes switch between a wide and a compact layout.
  * The drag fields are shared across these handlers, and Cleanup resets them.
  */
 using System;
@@ -28,7 +28,6 @@ using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
 using BeldeRia.Core.Models;
 using BeldeRia.Avalonia.Controls;
-using BeldeRia.Avalonia.ViewModels;
 
 namespace BeldeRia.Avalonia.Views;
 
@@ -64,14 +63,6 @@ public partial class ImageOcrView : UserControl
   private const double CompactLayoutBreakpoint = 880d;
   private bool IsCompactLayout;
   private ImageOcrViewModel? Vm => DataContext as ImageOcrViewModel;
-  public ImageOcrView()
-  {
-    InitializeComponent();
-    // Clears any ghost, index or Tag left from an earlier drag when the view is attached again.
-    AttachedToVisualTree += (_, _) => Cleanup();
-    SizeChanged += (_, _) => UpdateResponsiveLayout();
-  }
-
   protected override void OnLoaded(RoutedEventArgs e)
   {
     base.OnLoaded(e);
@@ -159,7 +150,7 @@ public partial class ImageOcrView : UserControl
     {
       if (hit.DataContext is ImageFileInfo f)
       {
-        Vm.FocusItemCommand.Execute(f);
+        Vm.SelectedFile = f;
         e.Handled = true;
         return;
       }
@@ -255,11 +246,6 @@ public partial class ImageOcrView : UserControl
     {
       Vm.MoveFile(DragFromIndex, toIndex);
     }
-    else if (Vm.SelectedFile != null)
-    {
-      // Dropping a row on its own position moves nothing and focuses the selected file instead.
-      Vm.FocusItemCommand.Execute(Vm.SelectedFile);
-    }
     DragFromIndex = -1;
     DragOverIndex = -1;
     ClearReorderClasses();
@@ -282,33 +268,6 @@ public partial class ImageOcrView : UserControl
     e.Handled = true;
   }
 
-  private async void OnDrop(object? sender, DragEventArgs e)
-  {
-    try
-    {
-      if (Vm == null)
-        return;
-      // Collects local paths of both files and folders without checking extensions, and hands them
-      // to the view model as one batch.
-      var items = e.Data.GetFiles() ?? [];
-      var paths = new List<string>();
-      foreach (var item in items)
-      {
-        if (item is IStorageFile file && !string.IsNullOrWhiteSpace(file.Path.LocalPath))
-          paths.Add(file.Path.LocalPath);
-        else if (item is IStorageFolder folder && !string.IsNullOrWhiteSpace(folder.Path.LocalPath))
-          paths.Add(folder.Path.LocalPath);
-      }
-      await Vm.AddDroppedPathsAsync(paths);
-    }
-    finally
-    {
-      // Runs whether or not adding the paths succeeds, so drag state and the ghost are always
-      // reset after a drop.
-      Cleanup();
-    }
-  }
-
   /// <summary>
   /// Returns true at the first file with a listed extension, compared case-insensitively, or the
   /// first folder that has such a file anywhere below it. Returns false when there is no view model
@@ -316,9 +275,9 @@ public partial class ImageOcrView : UserControl
   /// </summary>
   private bool ContainsSupportedFiles(DragEventArgs e)
   {
-    if (Vm == null || !Vm.CanAddFiles)
+    if (Vm == null || !Vm.CanInteractWithQueue)
       return false;
-    var files = e.Data.GetFiles();
+    var files = e.DataTransfer.TryGetFiles();
     if (files == null)
       return false;
     foreach (var item in files)
@@ -327,7 +286,7 @@ public partial class ImageOcrView : UserControl
       {
         string path = file.Path.LocalPath;
         if (!string.IsNullOrWhiteSpace(path)
-            && Vm.SupportedExtensions.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase))
+            && IsSupportedOcrPath(path))
         {
           return true;
         }
@@ -338,7 +297,7 @@ public partial class ImageOcrView : UserControl
         if (!string.IsNullOrWhiteSpace(path)
             && Directory.Exists(path)
             && Directory.EnumerateFiles(path, "*.*", SearchOption.AllDirectories)
-                .Any(file => Vm.SupportedExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)))
+                .Any(IsSupportedOcrPath))
         {
           return true;
         }
@@ -360,12 +319,11 @@ public partial class ImageOcrView : UserControl
   }
 
   /// <summary>
-  /// Reordering requires at least two files and a SortMode equal to "manual", ignoring case.
+  /// Reordering requires at least two files.
   /// </summary>
   private bool CanReorderQueue() =>
       Vm != null
-      && Vm.Files.Count > 1
-      && string.Equals(Vm.SortMode, "manual", StringComparison.OrdinalIgnoreCase);
+      && Vm.Files.Count > 1;
 
   /// <summary>
   /// Returns the index of the hovered row, or falls back to DragFromIndex when the pointer is over
@@ -415,39 +373,7 @@ public partial class ImageOcrView : UserControl
 
   private void Retry_Click(object? sender, RoutedEventArgs e)
   {
-    Vm?.TransitionToIdle();
-  }
-
-  /// <summary>
-  /// Opens the folder that holds the last output with the shell, and does nothing if the path is
-  /// blank or the folder no longer exists.
-  /// </summary>
-  private void OpenOutputFolder_Click(object? sender, RoutedEventArgs e)
-  {
-    string? path = Vm?.LastGeneratedPath;
-    if (string.IsNullOrWhiteSpace(path) || !Directory.Exists(Path.GetDirectoryName(path)))
-      return;
-    string dir = Path.GetDirectoryName(path)!;
-    Process.Start(new ProcessStartInfo
-    {
-        FileName = dir,
-        UseShellExecute = true
-    });
-  }
-
-  /// <summary>
-  /// Opens the generated file with the shell's default handler only when the file still exists.
-  /// </summary>
-  private void OpenOutputFile_Click(object? sender, RoutedEventArgs e)
-  {
-    string? path = Vm?.LastGeneratedPath;
-    if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
-      return;
-    Process.Start(new ProcessStartInfo
-    {
-        FileName = path,
-        UseShellExecute = true
-    });
+    Vm?.ResetImageOcrState();
   }
 
   /// <summary>
@@ -499,11 +425,11 @@ public partial class ImageOcrView : UserControl
       Classes = { "queue-list" },
       [!ListBox.ItemsSourceProperty] = new Binding("Files"),
       [!ListBox.SelectedItemProperty] = new Binding("SelectedFile"),
-      [!InputElement.IsEnabledProperty] = new Binding("CanAddFiles"),
+      [!InputElement.IsEnabledProperty] = new Binding("CanInteractWithQueue"),
       [DragDrop.AllowDropProperty] = true,
       [ScrollViewer.VerticalScrollBarVisibilityProperty] = ScrollBarVisibility.Auto,
       [ScrollViewer.HorizontalScrollBarVisibilityProperty] = ScrollBarVisibility.Disabled,
-      ItemTemplate = new FuncDataTemplate<ImageFileInfo>((item, scope) => BuildQueueItemTemplate(item, scope))
+      ItemTemplate = new FuncDataTemplate<ImageFileInfo>((_, _) => CreateQueueItem())
     };
 
     var emptyState = new Border
@@ -532,7 +458,7 @@ public partial class ImageOcrView : UserControl
               {
                 new Button
                 {
-                  [!Button.CommandProperty] = new Binding("SelectFilesCommand"),
+                  [!Button.CommandProperty] = new Binding("PickImagesCommand"),
                   HorizontalAlignment = HorizontalAlignment.Center,
                   VerticalAlignment = VerticalAlignment.Center,
                   Background = Brushes.Transparent,
@@ -590,7 +516,7 @@ public partial class ImageOcrView : UserControl
               {
                 Classes = { "secondary" },
                 Content = "Browse Files",
-                [!Button.CommandProperty] = new Binding("SelectFilesCommand"),
+                [!Button.CommandProperty] = new Binding("PickImagesCommand"),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 MinWidth = 160
               },
@@ -754,7 +680,7 @@ public partial class ImageOcrView : UserControl
           {
             RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto"),
             RowSpacing = 14,
-            [!InputElement.IsEnabledProperty] = new Binding("CanAddFiles"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanInteractWithQueue"),
             Children =
             {
               new Grid
@@ -774,7 +700,7 @@ public partial class ImageOcrView : UserControl
                       {
                         Classes = { "primary" },
                         Content = "Select Files",
-                        [!Button.CommandProperty] = new Binding("SelectFilesCommand")
+                        [!Button.CommandProperty] = new Binding("PickImagesCommand")
                       },
                       new Button
                       {
@@ -786,7 +712,7 @@ public partial class ImageOcrView : UserControl
                       {
                         Classes = { "secondary" },
                         Content = "Clear Queue",
-                        [!Button.CommandProperty] = new Binding("ClearQueueCommand")
+                        [!Button.CommandProperty] = new Binding("ClearImagesCommand")
                       }
                     }
                   },
@@ -802,12 +728,12 @@ public partial class ImageOcrView : UserControl
                       new StatBadge
                       {
                         Label = "Images",
-                        [!StatBadge.ValueProperty] = new Binding("FileCountText")
+                        [!StatBadge.ValueProperty] = new Binding("ImageCount")
                       },
                       new StatBadge
                       {
                         Label = "Size",
-                        [!StatBadge.ValueProperty] = new Binding("TotalSizeText")
+                        [!StatBadge.ValueProperty] = new Binding("TotalSizeFormatted")
                       }
                     }
                   }
@@ -835,7 +761,7 @@ public partial class ImageOcrView : UserControl
               new TextBlock
               {
                 [Grid.RowProperty] = 3,
-                [!TextBlock.TextProperty] = new Binding("QueueSummaryText"),
+                [!TextBlock.TextProperty] = new Binding("QueueSummary"),
                 Classes = { "field-label" },
                 [!Visual.IsVisibleProperty] = new Binding("HasFiles")
               }
@@ -883,14 +809,14 @@ public partial class ImageOcrView : UserControl
                             {
                               new TextBlock
                               {
-                                [!TextBlock.TextProperty] = new Binding("SelectedFileName"),
+                                [!TextBlock.TextProperty] = new Binding("SelectedFileLabelDisplay"),
                                 Classes = { "body-text" },
                                 FontWeight = FontWeight.SemiBold,
                                 TextWrapping = TextWrapping.Wrap
                               },
                               new TextBlock
                               {
-                                [!TextBlock.TextProperty] = new Binding("SelectedFilePath"),
+                                [!TextBlock.TextProperty] = new Binding("SelectedFileDetailsDisplay"),
                                 Classes = { "subtle-text" },
                                 MaxLines = 3,
                                 TextTrimming = TextTrimming.CharacterEllipsis
@@ -907,12 +833,12 @@ public partial class ImageOcrView : UserControl
                               new StatBadge
                               {
                                 Label = "Order",
-                                [!StatBadge.ValueProperty] = new Binding("SelectedFile.OrderText") { TargetNullValue = "-" }
+                                [!StatBadge.ValueProperty] = new Binding("SelectedFile.OrderNumber") { TargetNullValue = "-" }
                               },
                               new StatBadge
                               {
                                 Label = "Size",
-                                [!StatBadge.ValueProperty] = new Binding("SelectedFile.SizeText") { TargetNullValue = "-" }
+                                [!StatBadge.ValueProperty] = new Binding("SelectedFile.FileSizeFormatted") { TargetNullValue = "-" }
                               }
                             }
                           }
@@ -944,14 +870,14 @@ public partial class ImageOcrView : UserControl
                     Text = "Creates a searchable PDF and reduces file size when possible.",
                     Classes = { "subtle-text" },
                     TextWrapping = TextWrapping.Wrap,
-                    [!Visual.IsVisibleProperty] = new Binding("IsIdle")
+                    [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
                   },
                   new Border
                   {
                     Classes = { "soft-card" },
                     Padding = new Thickness(12),
                     CornerRadius = new CornerRadius(14),
-                    [!Visual.IsVisibleProperty] = new Binding("IsProcessing"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsProcessingState"),
                     Child = new StackPanel
                     {
                       Spacing = 10,
@@ -964,22 +890,22 @@ public partial class ImageOcrView : UserControl
                           {
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                               Classes = { "body-text" },
                               FontWeight = FontWeight.SemiBold,
                               TextWrapping = TextWrapping.Wrap
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                               Classes = { "subtle-text" },
                               TextWrapping = TextWrapping.Wrap
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusDetail"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                               Classes = { "field-label" },
-                              [!Visual.IsVisibleProperty] = new Binding("HasStatusDetail")
+                              [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             }
                           }
                         },
@@ -992,7 +918,7 @@ public partial class ImageOcrView : UserControl
                     Classes = { "soft-card" },
                     Padding = new Thickness(12),
                     CornerRadius = new CornerRadius(14),
-                    [!Visual.IsVisibleProperty] = new Binding("IsSuccess"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsSuccessState"),
                     Child = new StackPanel
                     {
                       Spacing = 10,
@@ -1011,9 +937,9 @@ public partial class ImageOcrView : UserControl
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusDetail"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                               Classes = { "field-label" },
-                              [!Visual.IsVisibleProperty] = new Binding("HasStatusDetail")
+                              [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             },
                             new TextBlock
                             {
@@ -1022,7 +948,7 @@ public partial class ImageOcrView : UserControl
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("LastGeneratedPath"),
+                              [!TextBlock.TextProperty] = new Binding("CompletedOutputPath"),
                               Classes = { "subtle-text" },
                               TextWrapping = TextWrapping.Wrap
                             }
@@ -1041,7 +967,7 @@ public partial class ImageOcrView : UserControl
                             {
                               Classes = { "primary" },
                               Content = "Create Again",
-                              [!Button.CommandProperty] = new Binding("CreateAgainCommand")
+                              [!Button.CommandProperty] = new Binding("ResetImageOcrStateCommand")
                             }
                           }
                         }
@@ -1053,7 +979,7 @@ public partial class ImageOcrView : UserControl
                     Classes = { "soft-card" },
                     Padding = new Thickness(12),
                     CornerRadius = new CornerRadius(14),
-                    [!Visual.IsVisibleProperty] = new Binding("IsError"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsErrorState"),
                     Child = new StackPanel
                     {
                       Spacing = 10,
@@ -1066,15 +992,15 @@ public partial class ImageOcrView : UserControl
                           {
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                               Classes = { "body-text" },
                               FontWeight = FontWeight.SemiBold
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusDetail"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                               Classes = { "field-label" },
-                              [!Visual.IsVisibleProperty] = new Binding("HasStatusDetail")
+                              [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             },
                             new TextBlock
                             {
@@ -1083,7 +1009,7 @@ public partial class ImageOcrView : UserControl
                             },
                             new TextBlock
                             {
-                              [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                              [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                               Classes = { "subtle-text" },
                               TextWrapping = TextWrapping.Wrap
                             }
@@ -1100,13 +1026,13 @@ public partial class ImageOcrView : UserControl
                             {
                               Classes = { "primary" },
                               Content = "Retry",
-                              [!Button.CommandProperty] = new Binding("RetryCommand")
+                              [!Button.CommandProperty] = new Binding("RetryImageOcrCommand")
                             },
                             new Button
                             {
                               Classes = { "secondary" },
                               Content = "Choose Location",
-                              [!Button.CommandProperty] = new Binding("ChooseLocationCommand")
+                              [!Button.CommandProperty] = new Binding("ChooseOutputLocationCommand")
                             }
                           }
                         }
@@ -1116,10 +1042,10 @@ public partial class ImageOcrView : UserControl
                   new Button
                   {
                     Classes = { "primary" },
-                    [!ContentControl.ContentProperty] = new Binding("CreateButtonText"),
-                    [!Button.CommandProperty] = new Binding("CreateCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsIdle"),
-                    [!InputElement.IsEnabledProperty] = new Binding("CanCreate"),
+                    [!ContentControl.ContentProperty] = new Binding("CreateActionLabel"),
+                    [!Button.CommandProperty] = new Binding("ExecuteImageOcrCommand"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsIdleState"),
+                    [!InputElement.IsEnabledProperty] = new Binding("CanCreatePdf"),
                     HorizontalAlignment = HorizontalAlignment.Stretch
                   }
                 }
@@ -1164,7 +1090,7 @@ public partial class ImageOcrView : UserControl
               new Border
               {
                 Classes = { "shell-card" },
-                [!Visual.IsVisibleProperty] = new Binding("HasStatusNotice"),
+                [!Visual.IsVisibleProperty] = new Binding("IsFreeTrial"),
                 Child = new Grid
                 {
                   ColumnDefinitions = new ColumnDefinitions("Auto,*"),
@@ -1182,7 +1108,7 @@ public partial class ImageOcrView : UserControl
                     new TextBlock
                     {
                       [Grid.ColumnProperty] = 1,
-                      [!TextBlock.TextProperty] = new Binding("StatusNoticeText"),
+                      [!TextBlock.TextProperty] = new Binding("FreePlanSummary"),
                       Classes = { "subtle-text" },
                       FontSize = 15,
                       TextWrapping = TextWrapping.Wrap,

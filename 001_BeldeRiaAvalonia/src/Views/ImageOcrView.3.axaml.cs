@@ -14,9 +14,9 @@ public partial class ImageOcrView : UserControl
         var item = new ImageQueueItem();
         // Setting Source to the view makes each path read the view's DataContext, not the item's
         // own, and rebind when that changes.
-        item.Bind(ImageQueueItem.MoveUpCommandProperty, new Binding("DataContext.MoveUpCommand") { Source = this });
-        item.Bind(ImageQueueItem.MoveDownCommandProperty, new Binding("DataContext.MoveDownCommand") { Source = this });
-        item.Bind(ImageQueueItem.RemoveCommandProperty, new Binding("DataContext.RemoveCommand") { Source = this });
+        item.Bind(ImageQueueItem.MoveUpCommandProperty, new Binding("DataContext.MoveImageUpCommand") { Source = this });
+        item.Bind(ImageQueueItem.MoveDownCommandProperty, new Binding("DataContext.MoveImageDownCommand") { Source = this });
+        item.Bind(ImageQueueItem.RemoveCommandProperty, new Binding("DataContext.RemoveImageCommand") { Source = this });
         return item;
     }
 }

@@ -60,14 +60,18 @@ namespace BeldeRia.Avalonia.Views
 
             // Tunnel routing delivers these pointer events to the view before they reach the rows;
             // because handledEventsToo is false, events already marked handled are skipped.
-            FilesListBox.AddHandler(PointerPressedEvent, OnPointerPressed, RoutingStrategies.Tunnel, handledEventsToo: false);
-            FilesListBox.AddHandler(PointerMovedEvent, OnPointerMoved, RoutingStrategies.Tunnel, handledEventsToo: false);
-            FilesListBox.AddHandler(PointerReleasedEvent, OnPointerReleased, RoutingStrategies.Tunnel, handledEventsToo: false);
+            FilesBox.AddHandler(PointerPressedEvent, OnPointerPressed, RoutingStrategies.Tunnel, handledEventsToo: false);
+            FilesBox.AddHandler(PointerMovedEvent, OnPointerMoved, RoutingStrategies.Tunnel, handledEventsToo: false);
+            FilesBox.AddHandler(PointerReleasedEvent, OnPointerReleased, RoutingStrategies.Tunnel, handledEventsToo: false);
 
             // Registered on the whole control, so both external file drops and row reorders arrive
             // at the same two handlers.
             AddHandler(DragDrop.DragOverEvent, OnDragOver);
             AddHandler(DragDrop.DropEvent, OnDrop);
+
+            // Clears any ghost, index or Tag left from an earlier drag when the view is attached again.
+            AttachedToVisualTree += (_, _) => Cleanup();
+            SizeChanged += (_, _) => UpdateResponsiveLayout();
         }
 
         private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
@@ -77,13 +81,13 @@ namespace BeldeRia.Avalonia.Views
                 return;
             }
 
-            var properties = e.GetCurrentPoint(FilesListBox).Properties;
+            var properties = e.GetCurrentPoint(FilesBox).Properties;
             if (!properties.IsLeftButtonPressed)
             {
                 return;
             }
 
-            _mousePressPosition = e.GetPosition(FilesListBox);
+            _mousePressPosition = e.GetPosition(FilesBox);
             _dragTriggerEvent = e;
             // Walks up from the pressed visual to the nearest row; a press outside any row leaves
             // both container and data null, so OnPointerMoved never starts a drag.
@@ -114,7 +118,7 @@ namespace BeldeRia.Avalonia.Views
                 return;
             }
 
-            var pos = e.GetPosition(FilesListBox);
+            var pos = e.GetPosition(FilesBox);
             // Straight-line distance from the press point. Moving from (100,50) to (106,58) gives
             // exactly 10, which still does not start a drag; only more than 10 does.
             var dist = Math.Sqrt(
@@ -199,12 +203,12 @@ namespace BeldeRia.Avalonia.Views
                 return;
             }
 
-            var pos = e.GetPosition(FilesListBox);
+            var pos = e.GetPosition(FilesBox);
             // From here on the drag is treated as an internal reorder, and the ghost follows each
             // drag-over position.
             UpdateGhostPosition(e.GetPosition(DragCanvas));
 
-            var hit = FilesListBox.InputHitTest(pos) as Visual;
+            var hit = FilesBox.InputHitTest(pos) as Visual;
             var targetContainer = (hit as Visual)?
                 .GetVisualAncestors()
                 .OfType<ListBoxItem>()
@@ -267,8 +271,8 @@ namespace BeldeRia.Avalonia.Views
                 }
             }
 
-            var pos = e.GetPosition(FilesListBox);
-            var hit = FilesListBox.InputHitTest(pos) as Visual;
+            var pos = e.GetPosition(FilesBox);
+            var hit = FilesBox.InputHitTest(pos) as Visual;
             var targetContainer = (hit as Visual)?
                 .GetVisualAncestors()
                 .OfType<ListBoxItem>()
@@ -278,7 +282,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 if (DataContext is ImageOcrViewModel vm)
                 {
-                    var targetIndex = FilesListBox.IndexFromContainer(targetContainer);
+                    var targetIndex = FilesBox.IndexFromContainer(targetContainer);
                     var sourceIndex = vm.Files.IndexOf(_draggedData);
                     var dropPos = e.GetPosition(targetContainer);
                     bool insertBefore = dropPos.Y < targetContainer.Bounds.Height / 2;
@@ -337,7 +341,7 @@ namespace BeldeRia.Avalonia.Views
         private void ClearAllDropClasses()
         {
             // Only containers currently realized by the list are cleared.
-            foreach (var container in FilesListBox.GetRealizedContainers())
+            foreach (var container in FilesBox.GetRealizedContainers())
             {
                 if (container is ListBoxItem li)
                 {

@@ -23,11 +23,11 @@ public partial class ImagesView : UserControl
         // ElementName finds the element named RootImagesView, so the commands come from the
         // screen's DataContext rather than the entry's own item.
         item.Bind(ImageQueueItem.MoveUpCommandProperty,
-            new Binding("DataContext.MoveUpCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.MoveImageUpCommand") { ElementName = "RootImagesView" });
         item.Bind(ImageQueueItem.MoveDownCommandProperty,
-            new Binding("DataContext.MoveDownCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.MoveImageDownCommand") { ElementName = "RootImagesView" });
         item.Bind(ImageQueueItem.RemoveCommandProperty,
-            new Binding("DataContext.RemoveCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.RemoveImageCommand") { ElementName = "RootImagesView" });
         return item;
     }
 }

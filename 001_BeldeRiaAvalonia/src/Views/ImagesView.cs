@@ -21,6 +21,15 @@ namespace BeldeRia.Avalonia.Views;
 public partial class ImagesView : UserControl
 {
     /// <summary>
+    /// The named controls the code-behind uses, set as InitializeComponent registers them.
+    /// </summary>
+    private ListBox FilesListBox;
+    private Border DragGhost;
+    private Canvas DragCanvas;
+    private Grid ResponsiveTwoPaneGrid;
+    private TextBlock DragGhostOrderText, DragGhostText, DragGhostSizeText, DragGhostPathText;
+
+    /// <summary>
     /// Registers every named element before attaching and completing the name scope. The drag ghost
     /// starts invisible on a canvas that ignores hits.
     /// </summary>
@@ -78,7 +87,7 @@ public partial class ImagesView : UserControl
                 new Border
                 {
                     Classes = { "shell-card" },
-                    [!Visual.IsVisibleProperty] = new Binding("HasWarningMessage"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsFreeTrial"),
                     Child = new Grid
                     {
                         ColumnDefinitions = new ColumnDefinitions("Auto,*"),
@@ -96,7 +105,7 @@ public partial class ImagesView : UserControl
                             new TextBlock
                             {
                                 [Grid.ColumnProperty] = 1,
-                                [!TextBlock.TextProperty] = new Binding("WarningMessage"),
+                                [!TextBlock.TextProperty] = new Binding("FreePlanSummary"),
                                 Classes = { "subtle-text" },
                                 FontSize = 15,
                                 TextWrapping = TextWrapping.Wrap,
@@ -124,8 +133,8 @@ public partial class ImagesView : UserControl
                         new Button
                         {
                             Classes = { "primary" },
-                            [!ContentControl.ContentProperty] = new Binding("AddImagesLabel"),
-                            [!Button.CommandProperty] = new Binding("BrowseImagesCommand")
+                            [!ContentControl.ContentProperty] = new Binding("PickActionLabel"),
+                            [!Button.CommandProperty] = new Binding("PickImagesCommand")
                         },
                         new Button
                         {
@@ -147,11 +156,11 @@ public partial class ImagesView : UserControl
                     Orientation = Orientation.Horizontal,
                     ItemSpacing = 10,
                     LineSpacing = 10,
-                    [!Visual.IsVisibleProperty] = new Binding("HasImages"),
+                    [!Visual.IsVisibleProperty] = new Binding("HasFiles"),
                     Children =
                     {
-                        new StatBadge { Label = "Images", [!StatBadge.ValueProperty] = new Binding("ImageCountText") },
-                        new StatBadge { Label = "Size", [!StatBadge.ValueProperty] = new Binding("TotalSizeText") }
+                        new StatBadge { Label = "Images", [!StatBadge.ValueProperty] = new Binding("ImageCount") },
+                        new StatBadge { Label = "Size", [!StatBadge.ValueProperty] = new Binding("TotalSizeFormatted") }
                     }
                 }
             }
@@ -163,7 +172,7 @@ public partial class ImagesView : UserControl
             Classes = { "soft-card" },
             Padding = new Thickness(12, 10, 12, 10),
             CornerRadius = new CornerRadius(14),
-            [!Visual.IsVisibleProperty] = new Binding("HasImages"),
+            [!Visual.IsVisibleProperty] = new Binding("HasFiles"),
             Child = new TextBlock
             {
                 Text = "Drag images in from the desktop or reorder the queue here before export.",
@@ -175,20 +184,20 @@ public partial class ImagesView : UserControl
         {
             Name = "FilesListBox",
             Classes = { "queue-list" },
-            [!ItemsControl.ItemsSourceProperty] = new Binding("ImageFiles"),
-            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedImage"),
-            [!InputElement.IsEnabledProperty] = new Binding("CanEditQueue"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("Files"),
+            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedFile"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanInteractWithQueue"),
             [DragDrop.AllowDropProperty] = true,
             [ScrollViewer.VerticalScrollBarVisibilityProperty] = ScrollBarVisibility.Auto,
             [ScrollViewer.HorizontalScrollBarVisibilityProperty] = ScrollBarVisibility.Disabled,
-            ItemTemplate = new FuncDataTemplate<ImageFileInfo>(BuildImageItemTemplate)
+            ItemTemplate = QueueItemTemplate
         };
-        nameScope.Register("FilesListBox", filesListBox);
+        nameScope.Register("FilesListBox", FilesListBox = filesListBox);
 
         var emptyState = new Border
         {
             Name = "ResponsiveEmptyState",
-            [!Visual.IsVisibleProperty] = new Binding("!HasImages"),
+            [!Visual.IsVisibleProperty] = new Binding("!HasFiles"),
             Classes = { "merge-empty-state" },
             Padding = new Thickness(28),
             MaxWidth = 420,
@@ -211,7 +220,7 @@ public partial class ImagesView : UserControl
                             {
                                 new Button
                                 {
-                                    [!Button.CommandProperty] = new Binding("BrowseImagesCommand"),
+                                    [!Button.CommandProperty] = new Binding("PickImagesCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center,
                                     Background = Brushes.Transparent,
@@ -227,7 +236,7 @@ public partial class ImagesView : UserControl
                                         [!Border.BackgroundProperty] = new DynamicResourceExtension("PreviewBadgeActiveBrush"),
                                         Child = new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Binding("EmptyStateSymbol"),
+                                            [!TextBlock.TextProperty] = new Binding("WorkflowKindLabel"),
                                             FontSize = 18,
                                             [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextPrimaryBrush"),
                                             HorizontalAlignment = HorizontalAlignment.Center,
@@ -252,7 +261,7 @@ public partial class ImagesView : UserControl
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("EmptyStateDescription"),
+                                [!TextBlock.TextProperty] = new Binding("EmptyStateMessage"),
                                 Classes = { "subtle-text" },
                                 MaxWidth = 360,
                                 TextAlignment = TextAlignment.Center
@@ -268,8 +277,8 @@ public partial class ImagesView : UserControl
                             new Button
                             {
                                 Classes = { "secondary" },
-                                [!ContentControl.ContentProperty] = new Binding("AddImagesLabel"),
-                                [!Button.CommandProperty] = new Binding("BrowseImagesCommand"),
+                                [!ContentControl.ContentProperty] = new Binding("PickActionLabel"),
+                                [!Button.CommandProperty] = new Binding("PickImagesCommand"),
                                 HorizontalAlignment = HorizontalAlignment.Center,
                                 MinWidth = 160
                             },
@@ -292,7 +301,7 @@ public partial class ImagesView : UserControl
         {
             RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto"),
             RowSpacing = 14,
-            [!InputElement.IsEnabledProperty] = new Binding("CanEditQueue"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanInteractWithQueue"),
             Children =
             {
                 toolbarGrid,
@@ -306,9 +315,9 @@ public partial class ImagesView : UserControl
                 new TextBlock
                 {
                     [Grid.RowProperty] = 3,
-                    [!TextBlock.TextProperty] = new Binding("StorageHintMessage"),
+                    [!TextBlock.TextProperty] = new Binding("QueueSummary"),
                     Classes = { "field-label" },
-                    [!Visual.IsVisibleProperty] = new Binding("HasImages")
+                    [!Visual.IsVisibleProperty] = new Binding("HasFiles")
                 }
             }
         };
@@ -342,14 +351,14 @@ public partial class ImagesView : UserControl
                             {
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("SelectedImageDisplay"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedFileLabelDisplay"),
                                     Classes = { "body-text" },
                                     FontWeight = FontWeight.SemiBold,
                                     TextWrapping = TextWrapping.Wrap
                                 },
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("SelectedImagePath"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedFileDetailsDisplay"),
                                     Classes = { "subtle-text" },
                                     MaxLines = 3,
                                     TextTrimming = TextTrimming.CharacterEllipsis
@@ -366,12 +375,12 @@ public partial class ImagesView : UserControl
                                 new StatBadge
                                 {
                                     Label = "Order",
-                                    [!StatBadge.ValueProperty] = new Binding("SelectedImage.DisplayIndex") { TargetNullValue = "-" }
+                                    [!StatBadge.ValueProperty] = new Binding("SelectedFile.OrderNumber") { TargetNullValue = "-" }
                                 },
                                 new StatBadge
                                 {
                                     Label = "Size",
-                                    [!StatBadge.ValueProperty] = new Binding("SelectedImage.SizeInfo") { TargetNullValue = "-" }
+                                    [!StatBadge.ValueProperty] = new Binding("SelectedFile.FileSizeFormatted") { TargetNullValue = "-" }
                                 }
                             }
                         }
@@ -392,7 +401,7 @@ public partial class ImagesView : UserControl
                 {
                     new Image
                     {
-                        [!Image.SourceProperty] = new Binding("SelectedImage")
+                        [!Image.SourceProperty] = new Binding("SelectedFile")
                         {
                             Converter = FindStaticResource("ImagePreviewConverter") as IValueConverter
                         },
@@ -403,7 +412,7 @@ public partial class ImagesView : UserControl
                     {
                         Text = "Preview not available.",
                         Classes = { "subtle-text" },
-                        [!Visual.IsVisibleProperty] = new Binding("SelectedImage") { Converter = ObjectConverters.IsNull },
+                        [!Visual.IsVisibleProperty] = new Binding("SelectedFile") { Converter = ObjectConverters.IsNull },
                         HorizontalAlignment = HorizontalAlignment.Center,
                         VerticalAlignment = VerticalAlignment.Center,
                         TextAlignment = TextAlignment.Center
@@ -425,7 +434,7 @@ public partial class ImagesView : UserControl
             Classes = { "soft-card" },
             Padding = new Thickness(12),
             CornerRadius = new CornerRadius(14),
-            [!Visual.IsVisibleProperty] = new Binding("IsExportBusy"),
+            [!Visual.IsVisibleProperty] = new Binding("IsProcessingState"),
             Child = new StackPanel
             {
                 Spacing = 10,
@@ -438,21 +447,21 @@ public partial class ImagesView : UserControl
                         {
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewStatus"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                 Classes = { "body-text" },
                                 FontWeight = FontWeight.SemiBold
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewDetail"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                 Classes = { "subtle-text" },
                                 TextWrapping = TextWrapping.Wrap
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewHeadline"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                                 Classes = { "field-label" },
-                                [!Visual.IsVisibleProperty] = new Binding("HasExportPreviewHeadline")
+                                [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             }
                         }
                     },
@@ -472,7 +481,7 @@ public partial class ImagesView : UserControl
             Classes = { "soft-card" },
             Padding = new Thickness(12),
             CornerRadius = new CornerRadius(14),
-            [!Visual.IsVisibleProperty] = new Binding("IsExportCompleted"),
+            [!Visual.IsVisibleProperty] = new Binding("IsSuccessState"),
             Child = new StackPanel
             {
                 Spacing = 10,
@@ -485,20 +494,20 @@ public partial class ImagesView : UserControl
                         {
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewStatus"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                 Classes = { "body-text" },
                                 FontWeight = FontWeight.SemiBold
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewHeadline"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                                 Classes = { "field-label" },
-                                [!Visual.IsVisibleProperty] = new Binding("HasExportPreviewHeadline")
+                                [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             },
                             new TextBlock { Text = "Saved to:", Classes = { "field-label" } },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportOutputPath"),
+                                [!TextBlock.TextProperty] = new Binding("CompletedOutputPath"),
                                 Classes = { "subtle-text" },
                                 TextWrapping = TextWrapping.Wrap
                             }
@@ -517,7 +526,7 @@ public partial class ImagesView : UserControl
                             {
                                 Classes = { "primary" },
                                 Content = "Create Again",
-                                [!Button.CommandProperty] = new Binding("CreateAgainCommand")
+                                [!Button.CommandProperty] = new Binding("ResetImagesStateCommand")
                             }
                         }
                     }
@@ -530,7 +539,7 @@ public partial class ImagesView : UserControl
             Classes = { "soft-card" },
             Padding = new Thickness(12),
             CornerRadius = new CornerRadius(14),
-            [!Visual.IsVisibleProperty] = new Binding("IsExportFailed"),
+            [!Visual.IsVisibleProperty] = new Binding("IsErrorState"),
             Child = new StackPanel
             {
                 Spacing = 10,
@@ -543,20 +552,20 @@ public partial class ImagesView : UserControl
                         {
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewStatus"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                 Classes = { "body-text" },
                                 FontWeight = FontWeight.SemiBold
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewHeadline"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowDurationText"),
                                 Classes = { "field-label" },
-                                [!Visual.IsVisibleProperty] = new Binding("HasExportPreviewHeadline")
+                                [!Visual.IsVisibleProperty] = new Binding("HasWorkflowDuration")
                             },
                             new TextBlock { Text = "Reason:", Classes = { "field-label" } },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("ExportPreviewDetail"),
+                                [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                 Classes = { "subtle-text" },
                                 TextWrapping = TextWrapping.Wrap
                             }
@@ -573,7 +582,7 @@ public partial class ImagesView : UserControl
                             {
                                 Classes = { "primary" },
                                 Content = "Retry",
-                                [!Button.CommandProperty] = new Binding("RetryExportCommand")
+                                [!Button.CommandProperty] = new Binding("RetryImagesToPdfCommand")
                             },
                             new Button
                             {
@@ -599,10 +608,10 @@ public partial class ImagesView : UserControl
                 {
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                        [!TextBlock.TextProperty] = new Binding("IdleActionSummary"),
                         Classes = { "subtle-text" },
                         TextWrapping = TextWrapping.Wrap,
-                        [!Visual.IsVisibleProperty] = new Binding("IsExportIdle")
+                        [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
                     },
                     busyCard,
                     completedCard,
@@ -610,10 +619,10 @@ public partial class ImagesView : UserControl
                     new Button
                     {
                         Classes = { "primary" },
-                        [!ContentControl.ContentProperty] = new Binding("ExportButtonLabel"),
-                        [!Button.CommandProperty] = new Binding("ExportPdfCommand"),
-                        [!Visual.IsVisibleProperty] = new Binding("IsExportIdle"),
-                        [!InputElement.IsEnabledProperty] = new Binding("CanExport"),
+                        [!ContentControl.ContentProperty] = new Binding("CreateActionLabel"),
+                        [!Button.CommandProperty] = new Binding("ExecuteImagesToPdfCommand"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsIdleState"),
+                        [!InputElement.IsEnabledProperty] = new Binding("CanCreatePdf"),
                         HorizontalAlignment = HorizontalAlignment.Stretch
                     }
                 }
@@ -627,7 +636,7 @@ public partial class ImagesView : UserControl
             MinHeight = 0,
             RowDefinitions = new RowDefinitions("*,Auto"),
             RowSpacing = 12,
-            [!Visual.IsVisibleProperty] = new Binding("HasImages"),
+            [!Visual.IsVisibleProperty] = new Binding("HasFiles"),
             Children =
             {
                 new ScrollViewer
@@ -653,7 +662,7 @@ public partial class ImagesView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             FontWeight = FontWeight.SemiBold
         };
-        nameScope.Register("DragGhostOrderText", dragGhostOrderText);
+        nameScope.Register("DragGhostOrderText", DragGhostOrderText = dragGhostOrderText);
 
         var dragGhostText = new TextBlock
         {
@@ -663,7 +672,7 @@ public partial class ImagesView : UserControl
             FontWeight = FontWeight.SemiBold,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        nameScope.Register("DragGhostText", dragGhostText);
+        nameScope.Register("DragGhostText", DragGhostText = dragGhostText);
 
         var dragGhostSizeText = new TextBlock
         {
@@ -671,7 +680,7 @@ public partial class ImagesView : UserControl
             Text = "0 B",
             Classes = { "field-label" }
         };
-        nameScope.Register("DragGhostSizeText", dragGhostSizeText);
+        nameScope.Register("DragGhostSizeText", DragGhostSizeText = dragGhostSizeText);
 
         var dragGhostPathText = new TextBlock
         {
@@ -681,7 +690,7 @@ public partial class ImagesView : UserControl
             MaxLines = 1,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        nameScope.Register("DragGhostPathText", dragGhostPathText);
+        nameScope.Register("DragGhostPathText", DragGhostPathText = dragGhostPathText);
 
         var dragGhost = new Border
         {
@@ -738,7 +747,7 @@ public partial class ImagesView : UserControl
                 }
             }
         };
-        nameScope.Register("DragGhost", dragGhost);
+        nameScope.Register("DragGhost", DragGhost = dragGhost);
 
         var dragCanvas = new Canvas
         {
@@ -746,7 +755,7 @@ public partial class ImagesView : UserControl
             IsHitTestVisible = false,
             Children = { dragGhost }
         };
-        nameScope.Register("DragCanvas", dragCanvas);
+        nameScope.Register("DragCanvas", DragCanvas = dragCanvas);
 
         var twoPaneGrid = new Grid
         {
@@ -756,7 +765,7 @@ public partial class ImagesView : UserControl
             ColumnSpacing = 18,
             Children = { queueCard, detailsGrid, dragCanvas }
         };
-        nameScope.Register("ResponsiveTwoPaneGrid", twoPaneGrid);
+        nameScope.Register("ResponsiveTwoPaneGrid", ResponsiveTwoPaneGrid = twoPaneGrid);
 
         var pageBorder = new Border
         {
