@@ -16,12 +16,39 @@ namespace BeldeRia.Tests;
 
 public static class TestHost
 {
+    /// <summary>The repository's root, found from the test's output folder.</summary>
+    public static string RepoRoot { get; } = FindRepoRoot();
+
+    /// <summary>The port the licence-server stand-in listens on while a test runs it.</summary>
+    public static int ActivationPort { get; } = FreePort();
+
     [ModuleInitializer]
     internal static void UseTempAppData()
     {
         var dataHome = Path.Combine(Path.GetTempPath(), "belderia-tests-" + Environment.ProcessId);
         Directory.CreateDirectory(dataHome);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        Environment.SetEnvironmentVariable("BELDERIA_ACTIVATION_URL", $"http://127.0.0.1:{ActivationPort}/api/v1/");
+    }
+
+    private static string FindRepoRoot()
+    {
+        var directory = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(directory.FullName, "BeldeRia.slnx")))
+        {
+            directory = directory.Parent!;
+        }
+
+        return directory.FullName;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public static AppBuilder BuildAvaloniaApp()
