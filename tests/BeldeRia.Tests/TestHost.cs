@@ -11,6 +11,7 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
 [assembly: AvaloniaTestApplication(typeof(BeldeRia.Tests.TestHost))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BeldeRia.Tests;
 

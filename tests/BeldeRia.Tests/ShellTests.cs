@@ -1,0 +1,69 @@
+// The program's start, the shell's navigation, and its language and theme toggles.
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using BeldeRia.Avalonia.Views;
+using BeldeRia.Core.Abstractions;
+using BeldeRia.Core.Navigation;
+using BeldeRia.Core.Services;
+using BeldeRia.Core.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace BeldeRia.Tests;
+
+public class ShellTests
+{
+    private static (MainWindow Window, ContentControl Host) OpenMainWindow()
+    {
+        var window = new MainWindow { DataContext = TestHost.Services.GetRequiredService<ShellViewModel>() };
+        window.Show();
+        return (window, window.FindControl<ContentControl>("ContentHost")!);
+    }
+
+    [AvaloniaFact]
+    public void Start_builds_the_container_and_shows_home_then_every_section_gets_its_view_and_view_model()
+    {
+        var (window, host) = OpenMainWindow();
+        var navigation = TestHost.Services.GetRequiredService<INavigationService>();
+        try
+        {
+            Assert.IsType<HomeView>(host.Content);
+            Assert.IsType<HomeViewModel>(((Control)host.Content!).DataContext);
+
+            foreach (var section in Enum.GetValues<AppSection>().Reverse())
+            {
+                navigation.Navigate(section);
+                var view = (Control)host.Content!;
+                var expected = section == AppSection.PageNumber ? "PageNumber" : section.ToString();
+                Assert.Equal(expected + "View", view.GetType().Name);
+                Assert.Equal(expected + "ViewModel", view.DataContext!.GetType().Name);
+            }
+
+            Assert.False(File.Exists(AppStoragePaths.GetAppDataFilePath("avalonia-crash.log")));
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public void Language_and_theme_toggles_change_the_shell_and_are_saved()
+    {
+        var shell = TestHost.Services.GetRequiredService<ShellViewModel>();
+        var preferences = TestHost.Services.GetRequiredService<AppPreferencesService>();
+        var merge = shell.PrimaryItems.Single(item => item.Section == AppSection.Merge);
+
+        shell.ToggleLanguageCommand.Execute(null);
+        Assert.Equal("Gabung PDF", merge.Title);
+        Assert.Equal(AppLanguage.Indonesian, preferences.Language);
+        shell.ToggleLanguageCommand.Execute(null);
+        Assert.Equal("Merge PDF", merge.Title);
+
+        var theme = preferences.Theme;
+        shell.ToggleThemeCommand.Execute(null);
+        Assert.NotEqual(theme, preferences.Theme);
+        Assert.Contains($"\"Theme\": {(int)preferences.Theme}", File.ReadAllText(AppStoragePaths.GetAppDataFilePath("settings.json")));
+        shell.ToggleThemeCommand.Execute(null);
+        Assert.Equal(theme, preferences.Theme);
+    }
+}
