@@ -30,6 +30,8 @@ public static class TestHost
         Directory.CreateDirectory(dataHome);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         Environment.SetEnvironmentVariable("BELDERIA_ACTIVATION_URL", $"http://127.0.0.1:{ActivationPort}/api/v1/");
+        // The Ghostscript stand-in, found on PATH as the program finds Ghostscript.
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot, "stubs", "ghostscript") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
     }
 
     private static string FindRepoRoot()
