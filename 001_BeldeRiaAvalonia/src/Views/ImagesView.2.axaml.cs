@@ -20,14 +20,14 @@ public partial class ImagesView : UserControl
     private static ImageQueueItem BuildQueueItem()
     {
         var item = new ImageQueueItem();
-        // ElementName finds the element named RootImagesView, so the commands come from the
-        // screen's DataContext rather than the entry's own item.
+        // The binding finds the enclosing ImagesView, so the commands come from the screen's
+        // DataContext rather than the entry's own item.
         item.Bind(ImageQueueItem.MoveUpCommandProperty,
-            new Binding("DataContext.MoveImageUpCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.MoveImageUpCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ImagesView) } });
         item.Bind(ImageQueueItem.MoveDownCommandProperty,
-            new Binding("DataContext.MoveImageDownCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.MoveImageDownCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ImagesView) } });
         item.Bind(ImageQueueItem.RemoveCommandProperty,
-            new Binding("DataContext.RemoveImageCommand") { ElementName = "RootImagesView" });
+            new Binding("DataContext.RemoveImageCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ImagesView) } });
         return item;
     }
 }

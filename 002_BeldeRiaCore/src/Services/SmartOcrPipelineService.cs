@@ -63,6 +63,11 @@ public sealed class SmartOcrPipelineService
         _ghostscriptService = ghostscriptService;
         _ocrEngine = ocrEngine;
         _pdfService = pdfService;
+
+        // Loads libgdiplus, with its libpng and libjpeg, before OpenCV: on Linux OpenCV's runtime
+        // exports its own libpng and libjpeg symbols, and a libgdiplus loaded after it crashes the
+        // process when it decodes an image.
+        using (new Bitmap(1, 1)) { }
     }
 
     public Task ProcessAsync(string inputPath, string outputPath, IProgress<SmartOcrProgressUpdate>? progress = null, CancellationToken cancellationToken = default)
