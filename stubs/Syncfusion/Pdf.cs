@@ -2,7 +2,8 @@
 // PDFsharp 6.2.4 does the work.
 // What PDFsharp cannot do, and so this does not do:
 // - Producer: PDFsharp writes its own Producer entry on save, so a Producer set here is kept on this
-//   object (and read back from it) but does not reach the saved file.
+//   object (and read back from it) but does not reach the saved file. Likewise PDFsharp writes its own
+//   Creator when the document has none (an empty Creator set here is kept as empty).
 // - PdfConformanceLevel.Pdf_A1B is accepted as a value only; nothing here produces PDF/A.
 // - EnableMemoryOptimization is accepted and ignored: PDFsharp keeps the whole document in memory.
 using PdfSharp.Pdf.IO;
@@ -276,7 +277,8 @@ public class PdfDocumentInformation
 /// <summary>
 /// Filled by callers through reflection (PdfLoadedDocument.CompressionOptions) and applied on save.
 /// OptimizePageContents Flate-compresses every unfiltered stream; RemoveMetadata removes the text
-/// entries of the document information and the XMP metadata stream.
+/// entries of the document information (PDFsharp then writes its own Creator and Producer) and the
+/// XMP metadata stream.
 /// CompressImages/ImageQuality and OptimizeFont are accepted but not applied: PDFsharp can neither
 /// re-encode the images of an existing PDF nor subset its embedded fonts.
 /// </summary>
