@@ -2,6 +2,8 @@
 // PDFium (bblanchon.PDFium.Linux) reads the page text.
 // The caller's stream is copied into memory at once and left open; PDFsharp opens the copy in Modify mode
 // (rotate, draw, encrypt, save) and, for ImportPageRange, a second time in Import mode.
+// An encrypted file opened without its owner password (e.g. one restricted by an owner password only)
+// cannot be modified by PDFsharp; it is rebuilt from its pages and saved without encryption.
 // ExtractText reads the page as it was loaded, not changes made in memory since.
 using PdfSharp.Pdf.IO;
 using Syncfusion.Internal;
@@ -29,7 +31,7 @@ public class PdfLoadedDocument : PdfDocumentBase
         file.CopyTo(copy);
         Bytes = copy.ToArray();
         Password = string.IsNullOrEmpty(password) ? null : password;
-        Document = Open(PdfDocumentOpenMode.Modify);
+        Document = OpenForChanges();
         _pages = new PdfLoadedPageCollection(this);
     }
 
@@ -47,6 +49,40 @@ public class PdfLoadedDocument : PdfDocumentBase
 
     /// <summary>The same file opened in PDFsharp's Import mode, which page import needs.</summary>
     internal PsDocument ImportSource => _importSource ??= Open(PdfDocumentOpenMode.Import);
+
+    /// <summary>
+    /// PDFsharp changes an encrypted file only when given its owner password. A file that opens for
+    /// reading with the password given (or none: an owner password alone restricts it) is rebuilt from
+    /// its pages and document information instead, and so is saved without that encryption.
+    /// </summary>
+    private PsDocument OpenForChanges()
+    {
+        try
+        {
+            return Open(PdfDocumentOpenMode.Modify);
+        }
+        catch (PdfException)
+        {
+            PsDocument source = ImportSource;
+            PsDocument copy = new();
+            copy.Info.Title = source.Info.Title;
+            copy.Info.Author = source.Info.Author;
+            copy.Info.Subject = source.Info.Subject;
+            copy.Info.Keywords = source.Info.Keywords;
+            copy.Info.Creator = source.Info.Creator;
+            if (source.Info.CreationDate != DateTime.MinValue)
+            {
+                copy.Info.CreationDate = source.Info.CreationDate;
+            }
+
+            foreach (PdfSharp.Pdf.PdfPage page in source.Pages)
+            {
+                copy.AddPage(page);
+            }
+
+            return copy;
+        }
+    }
 
     private PsDocument Open(PdfDocumentOpenMode mode)
     {
