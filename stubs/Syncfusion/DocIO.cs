@@ -1,7 +1,7 @@
 // Stands in for Syncfusion.DocIO and Syncfusion.DocIO.DLS: a Word file whose sections each hold page-sized
 // pictures; DocumentFormat.OpenXml 3.5.1 writes it.
-// Only what the callers use: sections with a page size and zero-or-more margins, paragraphs holding
-// inline pictures (PNG, JPEG, BMP or GIF bytes, copied when appended). Saved as .docx only.
+// Only what the callers use: sections with a page size and margins, paragraphs holding inline pictures
+// (PNG, JPEG, BMP or GIF bytes, copied when appended). Saved as .docx only, images under word/media.
 using System.IO.Packaging;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -41,9 +41,8 @@ namespace Syncfusion.DocIO.DLS
     /// <summary>Page margins in points.</summary>
     public class MarginsF
     {
-        internal float Value { get; private set; } = 72;
-
-        public float All { set => Value = value; }
+        /// <summary>The same margin on all four sides; one inch unless set.</summary>
+        public float All { get; set; } = 72;
     }
 
     public class WPageSetup
@@ -222,7 +221,7 @@ namespace Syncfusion.DocIO.DLS
         {
             uint width = (uint)Math.Round(setup.PageSize.Width * 20);
             uint height = (uint)Math.Round(setup.PageSize.Height * 20);
-            int margin = (int)Math.Round(setup.Margins.Value * 20);
+            int margin = (int)Math.Round(setup.Margins.All * 20);
             PageSize size = new() { Width = width, Height = height };
             if (width > height)
             {
