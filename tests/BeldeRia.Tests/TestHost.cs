@@ -72,8 +72,10 @@ public static class TestHost
     /// <summary>Writes a PDF with one page per size (in points), each showing "Page n".</summary>
     public static string MakePdf(string path, params (double Width, double Height)[] pageSizes)
     {
+        // A stand-in font first: it installs the font resolver PDFsharp needs on Linux.
+        _ = new Syncfusion.Pdf.Graphics.PdfStandardFont(Syncfusion.Pdf.Graphics.PdfFontFamily.Helvetica, 24);
         using var document = new PdfDocument();
-        var font = new XFont("DejaVu Sans", 24);
+        var font = new XFont("Helvetica", 24);
         for (var i = 0; i < pageSizes.Length; i++)
         {
             var page = document.AddPage();
