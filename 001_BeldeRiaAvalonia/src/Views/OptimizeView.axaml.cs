@@ -2,7 +2,7 @@
  * Code-behind for the optimize page that opens the finished file or its folder through the system
  * shell and keeps the view model's Ghostscript status current. Attaching to the visual tree hooks
  * the host window's Activated event and runs one refresh. Detaching unhooks that event. Every
- * refresh passes showToast false, so focusing the window shows no notification.
+ * refresh passes showNotification false, so focusing the window shows no notification.
  */
 using CommunityToolkit.Mvvm.Input;
 using BeldeRia.Avalonia.Services;
@@ -113,7 +113,7 @@ public partial class OptimizeView : UserControl
         // If the DataContext is not yet this view model, the refresh is simply skipped.
         if (DataContext is OptimizeViewModel vm)
         {
-            vm.RefreshGhostscriptStatus(showToast: false);
+            vm.RefreshGhostscriptStatus(showNotification: false);
         }
     }
 }

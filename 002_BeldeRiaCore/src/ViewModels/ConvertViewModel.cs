@@ -577,8 +577,9 @@ public partial class ConvertViewModel : ViewModelBase
     private void RefreshModes()
     {
         // Read before Modes is cleared so the current selection can be mapped back to a stable key
-        // and re-selected by its new label.
-        var normalizedMode = NormalizeMode(SelectedMode);
+        // and re-selected by its new label; TT first turns a label of the previous language into
+        // the current one.
+        var normalizedMode = NormalizeMode(TT(SelectedMode));
         var localizedModes = new[]
         {
             TL("PDF to Word"),

@@ -87,7 +87,7 @@ public partial class OptimizeViewModel : ViewModelBase
         CheckGhostscriptStatus();
         if (!IsGhostscriptReady)
         {
-            WorkflowTitle = TL("");
+            WorkflowTitle = TL("Ghostscript required");
             WorkflowMessage = TL("Install Ghostscript to unlock PDF optimization.");
         }
         UpdateCompressionPercentFromLevel();
@@ -122,7 +122,7 @@ public partial class OptimizeViewModel : ViewModelBase
     {
         if (!IsGhostscriptReady && string.IsNullOrEmpty(WorkflowTitle) && string.IsNullOrEmpty(WorkflowMessage))
         {
-            WorkflowTitle = TL("");
+            WorkflowTitle = TL("Ghostscript required");
             WorkflowMessage = TL("Install Ghostscript to unlock PDF optimization.");
         }
         OnPropertyChanged(nameof(FreePlanSummary));
@@ -589,7 +589,7 @@ public partial class OptimizeViewModel : ViewModelBase
 
                 SetWorkflowState(
                     ToolWorkflowState.Processing,
-                    TL(""),
+                    TL("Detecting Ghostscript..."),
                     TL("Installation finished. Waiting for Ghostscript to become available on this machine."));
 
                 await Task.Delay(GhostscriptPollInterval, cancellationToken);

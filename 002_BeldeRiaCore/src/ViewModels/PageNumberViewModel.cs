@@ -506,12 +506,13 @@ namespace BeldeRia.Core.ViewModels
 
         /// <summary>
         /// The selections are normalized before the lists are cleared, so they can be mapped onto
-        /// the new labels. Unknown values fall back to Bottom and Center.
+        /// the new labels; TT first turns a label of the previous language into the current one.
+        /// Unknown values fall back to Bottom and Center.
         /// </summary>
         private void RefreshChoices()
         {
-            var normalizedPosition = NormalizePosition(SelectedPosition);
-            var normalizedAlignment = NormalizeAlignment(SelectedAlignment);
+            var normalizedPosition = NormalizePosition(TT(SelectedPosition));
+            var normalizedAlignment = NormalizeAlignment(TT(SelectedAlignment));
 
             Positions.Clear();
             Positions.Add(TL("Top"));

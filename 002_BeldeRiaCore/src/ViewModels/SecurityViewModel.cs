@@ -456,8 +456,8 @@ public partial class SecurityViewModel : ViewModelBase
     private void RefreshModes()
     {
         // The mode is normalized before Clear, while SelectedMode still holds text from the
-        // previous language.
-        var currentMode = NormalizeMode(SelectedMode);
+        // previous language, which TT turns into the current one.
+        var currentMode = NormalizeMode(TT(SelectedMode));
         Modes.Clear();
         Modes.Add(TL("Protect"));
         Modes.Add(TL("Unlock"));
@@ -467,8 +467,7 @@ public partial class SecurityViewModel : ViewModelBase
 
     private string NormalizeMode(string? value)
     {
-        // Accepts both the TL form and the literal "Unlock" in any case, so a value set in either
-        // language maps correctly.
+        // Accepts both the TL form and the literal "Unlock" in any case.
         if (string.Equals(value, TL("Unlock"), StringComparison.OrdinalIgnoreCase)
             || string.Equals(value, "Unlock", StringComparison.OrdinalIgnoreCase))
         {
