@@ -1,0 +1,192 @@
+// Watermark, page numbers, security, metadata and optimize, each run through its view model as its
+// screen runs it and checked with poppler-utils and qpdf; then the option and free-plan rules.
+using System.Diagnostics;
+using Avalonia.Headless.XUnit;
+using BeldeRia.Core.Abstractions;
+using BeldeRia.Core.Services;
+using BeldeRia.Core.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace BeldeRia.Tests;
+
+public class DocumentToolsTests
+{
+    /// <summary>Runs a command line tool and returns its exit code with standard output and error.</summary>
+    internal static (int Code, string Output) Tool(string file, params string[] arguments)
+    {
+        var startInfo = new ProcessStartInfo(file) { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var argument in arguments)
+        {
+            startInfo.ArgumentList.Add(argument);
+        }
+
+        using var process = Process.Start(startInfo)!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        var error = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, output.Result + error);
+    }
+
+    private static string PdfInfo(string path, string field)
+        => Tool("pdfinfo", path).Output.Split('\n').FirstOrDefault(line => line.StartsWith(field + ":"))?[(field.Length + 1)..].Trim() ?? "";
+
+    [AvaloniaFact]
+    public async Task Watermark_text_is_on_every_page_and_retry_writes_the_same_file_again()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 2);
+        var output = Path.Combine(folder, "out.pdf");
+        var viewModel = TestHost.Create<WatermarkViewModel>(new AnsweringPicker(input, output));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        viewModel.WatermarkText = "DRAFT COPY";
+        await viewModel.ExecuteWatermarkCommand.ExecuteAsync(null);
+
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.Contains(output, viewModel.Operation.ResultSummary);
+        Assert.All(new[] { "1", "2" }, page => Assert.Contains("DRAFT COPY", Tool("pdftotext", "-f", page, "-l", page, output, "-").Output));
+
+        await viewModel.RetryWatermarkCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.Equal(["in.pdf", "out.pdf"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+    }
+
+    [AvaloniaFact]
+    public async Task Page_numbers_start_at_the_chosen_page_and_number_in_the_chosen_corner()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 3);
+        var output = Path.Combine(folder, "numbered.pdf");
+        var viewModel = TestHost.Create<PageNumberViewModel>(new AnsweringPicker(input, output));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        viewModel.SelectedPosition = viewModel.Positions[0];
+        viewModel.SelectedAlignment = viewModel.Alignments[2];
+        viewModel.StartPageText = "2";
+        viewModel.StartNumberText = "7";
+        await viewModel.ExecuteAddPageNumbersCommand.ExecuteAsync(null);
+
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        string TopRight(int page) => Tool("pdftotext", "-f", $"{page}", "-l", $"{page}", "-x", "400", "-y", "0", "-W", "195", "-H", "60", output, "-").Output.Trim();
+        Assert.Equal(["", "7", "8"], [TopRight(1), TopRight(2), TopRight(3)]);
+    }
+
+    [AvaloniaFact]
+    public async Task Protected_output_needs_the_password_and_unlock_takes_only_the_right_one()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 1);
+        var locked = Path.Combine(folder, "locked.pdf");
+        var unlocked = Path.Combine(folder, "unlocked.pdf");
+        var viewModel = TestHost.Create<SecurityViewModel>(new AnsweringPicker(input, locked, locked, unlocked));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        viewModel.Password = "s3cret";
+        await viewModel.ExecuteSecurityCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.NotEqual(0, Tool("qpdf", "--show-encryption", locked).Code);
+        Assert.Contains("AESv3", Tool("qpdf", "--show-encryption", "--password=s3cret", locked).Output);
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        viewModel.SelectedMode = viewModel.Modes[1];
+        viewModel.Password = "wrong";
+        await viewModel.ExecuteSecurityCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsErrorState);
+        Assert.Contains("The password you entered is incorrect. Please try again.", viewModel.WorkflowMessage);
+
+        viewModel.Password = "s3cret";
+        await viewModel.RetrySecurityCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.Contains("File is not encrypted", Tool("qpdf", "--show-encryption", unlocked).Output);
+    }
+
+    [AvaloniaFact]
+    public async Task Metadata_is_read_into_the_form_saved_and_stripped()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 1);
+        var saved = Path.Combine(folder, "saved.pdf");
+        var stripped = Path.Combine(folder, "stripped.pdf");
+        var viewModel = TestHost.Create<MetadataViewModel>(new AnsweringPicker(input, saved, saved, stripped));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        Assert.Equal(PdfInfo(input, "Producer"), viewModel.Producer);
+        viewModel.Title = "Quarterly report";
+        viewModel.Author = "Ana Editor";
+        viewModel.Subject = "Budget";
+        viewModel.Keywords = "q3, budget";
+        await viewModel.SaveMetadataCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.Equal(["Quarterly report", "Ana Editor", "Budget", "q3, budget"], new[] { "Title", "Author", "Subject", "Keywords" }.Select(field => PdfInfo(saved, field)));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        Assert.Equal(["Quarterly report", "Ana Editor"], [viewModel.Title, viewModel.Author]);
+        await viewModel.StripMetadataCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        Assert.All(new[] { "Title", "Author", "Subject", "Keywords" }, field => Assert.Equal("", PdfInfo(stripped, field)));
+    }
+
+    [AvaloniaFact]
+    public async Task Every_optimize_level_writes_a_valid_pdf_through_ghostscript()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 3);
+        var levels = Enum.GetValues<OptimizationLevel>();
+        var outputs = levels.Select(level => Path.Combine(folder, $"{level}.pdf")).ToArray();
+        var viewModel = TestHost.Create<OptimizeViewModel>(new AnsweringPicker([input, .. outputs]));
+
+        Assert.True(viewModel.IsGhostscriptReady);
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        foreach (var (level, output) in levels.Zip(outputs))
+        {
+            viewModel.SelectedLevel = level;
+            await viewModel.ExecuteOptimizeCommand.ExecuteAsync(null);
+            Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+            Assert.Equal("3", PdfInfo(output, "Pages"));
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Extreme_optimize_of_four_pages_is_refused_on_the_free_plan_before_a_save_path_is_asked()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 4);
+        var output = Path.Combine(folder, "out.pdf");
+        var viewModel = TestHost.Create<OptimizeViewModel>(new AnsweringPicker(input, output));
+
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        viewModel.CompressionPercent = 90;
+        await viewModel.ExecuteOptimizeCommand.ExecuteAsync(null);
+
+        Assert.Equal(OptimizationLevel.Extreme, viewModel.SelectedLevel);
+        Assert.True(viewModel.IsErrorState);
+        Assert.Equal("Trial limit reached", viewModel.WorkflowTitle);
+        Assert.Contains("most aggressive optimization on up to 3 pages", viewModel.WorkflowMessage);
+        Assert.False(File.Exists(output));
+    }
+
+    [AvaloniaFact]
+    public void Chosen_options_survive_a_switch_to_Indonesian_and_back()
+    {
+        var language = TestHost.Services.GetRequiredService<ILanguageService>();
+        var numbers = TestHost.Create<PageNumberViewModel>();
+        var security = TestHost.Create<SecurityViewModel>();
+        var convert = TestHost.Create<ConvertViewModel>();
+        numbers.SelectedPosition = numbers.Positions[0];
+        numbers.SelectedAlignment = numbers.Alignments[0];
+        security.SelectedMode = security.Modes[1];
+        convert.SelectedMode = convert.Modes[1];
+        try
+        {
+            language.SetLanguage(AppLanguage.Indonesian);
+            Assert.Equal(["Atas", "Kiri", "Buka Kunci", "PDF ke Gambar"], [numbers.SelectedPosition, numbers.SelectedAlignment, security.SelectedMode, convert.SelectedMode]);
+        }
+        finally
+        {
+            language.SetLanguage(AppLanguage.English);
+        }
+
+        Assert.Equal(["Top", "Left", "Unlock", "PDF to Images"], [numbers.SelectedPosition, numbers.SelectedAlignment, security.SelectedMode, convert.SelectedMode]);
+    }
+}
