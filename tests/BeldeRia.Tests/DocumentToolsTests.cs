@@ -45,7 +45,8 @@ public class DocumentToolsTests
 
         Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
         Assert.Contains(output, viewModel.Operation.ResultSummary);
-        Assert.All(new[] { "1", "2" }, page => Assert.Contains("DRAFT COPY", Tool("pdftotext", "-f", page, "-l", page, output, "-").Output));
+        // pdftotext breaks the diagonal text into pieces, so the blanks between them are dropped.
+        Assert.All(new[] { "1", "2" }, page => Assert.Contains("DRAFTCOPY", string.Concat(Tool("pdftotext", "-f", page, "-l", page, output, "-").Output.Where(c => !char.IsWhiteSpace(c)))));
 
         await viewModel.RetryWatermarkCommand.ExecuteAsync(null);
         Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
@@ -85,8 +86,9 @@ public class DocumentToolsTests
         viewModel.Password = "s3cret";
         await viewModel.ExecuteSecurityCommand.ExecuteAsync(null);
         Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
-        Assert.NotEqual(0, Tool("qpdf", "--show-encryption", locked).Code);
-        Assert.Contains("AESv3", Tool("qpdf", "--show-encryption", "--password=s3cret", locked).Output);
+        Assert.Contains("Incorrect password supplied", Tool("qpdf", "--show-encryption", locked).Output);
+        Assert.Contains("Supplied password is user password", Tool("qpdf", "--show-encryption", "--password=s3cret", locked).Output);
+        Assert.Contains("file encryption method: AESv3", Tool("qpdf", "--show-encryption", locked).Output);
 
         await viewModel.PickInputFileCommand.ExecuteAsync(null);
         viewModel.SelectedMode = viewModel.Modes[1];
