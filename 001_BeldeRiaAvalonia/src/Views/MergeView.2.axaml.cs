@@ -9,8 +9,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using BeldeRia.Avalonia.Controls;
-using BeldeRia.Avalonia.Messages;
-using BeldeRia.Core;
 
 namespace BeldeRia.Avalonia.Views;
 
@@ -23,11 +21,11 @@ public partial class MergeView : UserControl
         // All three bindings read through RootMergeView's DataContext, so every entry resolves the
         // same commands and picks up new ones if that DataContext is replaced.
         item.Bind(FileQueueItem.MoveUpCommandProperty,
-            new Binding("DataContext.MoveUpCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileUpCommand") { ElementName = "RootMergeView" });
         item.Bind(FileQueueItem.MoveDownCommandProperty,
-            new Binding("DataContext.MoveDownCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileDownCommand") { ElementName = "RootMergeView" });
         item.Bind(FileQueueItem.RemoveCommandProperty,
-            new Binding("DataContext.RemoveCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.RemoveFileCommand") { ElementName = "RootMergeView" });
         return item;
     }
 }

@@ -8,6 +8,7 @@
  */
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -53,6 +54,9 @@ public partial class MergeView : UserControl
     public MergeView()
     {
         InitializeComponent(true);
+        Loaded += OnViewLoaded;
+        Unloaded += OnViewUnloaded;
+        FilesListBox.ItemTemplate = new FuncDataTemplate<PdfFileInfo>((_, _) => CreateFileQueueItem());
 
         ResponsiveViewModeHelper.Attach(this, width =>
         {

@@ -1,6 +1,6 @@
 /*
- * Renders one PDF page into a BGRA pixel buffer through native PDFium calls, for previews on
- * Windows. RenderPagePreview checks its inputs and scales the page to the requested width while
+ * Renders one PDF page into a BGRA pixel buffer through native PDFium calls, for previews.
+ * RenderPagePreview checks its inputs and scales the page to the requested width while
  * keeping the aspect ratio. RenderPageBitmap then draws into a pinned managed buffer that PDFium
  * writes into directly. A static lock serialises all rendering, and each call initialises the
  * library and tears it down afterwards, so document and page handles must be closed before it is
@@ -233,6 +233,10 @@ public sealed class PdfiumPreviewRenderer : IPdfPreviewRenderer
     /// </summary>
     private static class PdfiumNative
     {
+        // On Linux the package ships libpdfium.so, which .NET does not probe for "pdfium.dll".
+        static PdfiumNative() => NativeLibrary.SetDllImportResolver(typeof(PdfiumNative).Assembly,
+            (name, assembly, path) => name == "pdfium.dll" ? NativeLibrary.Load("pdfium", assembly, path) : nint.Zero);
+
         [DllImport("pdfium.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void FPDF_InitLibrary();
 
