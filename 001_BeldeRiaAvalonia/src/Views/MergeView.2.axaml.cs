@@ -1,6 +1,6 @@
 /*
  * Builds merge-queue entries whose move-up, move-down and remove commands are all bound to the
- * view model held by the element named RootMergeView.
+ * view model held by the enclosing MergeView.
  */
 using System.Linq;
 using Avalonia;
@@ -18,14 +18,14 @@ public partial class MergeView : UserControl
     private static FileQueueItem CreateFileQueueItem()
     {
         var item = new FileQueueItem();
-        // All three bindings read through RootMergeView's DataContext, so every entry resolves the
-        // same commands and picks up new ones if that DataContext is replaced.
+        // All three bindings read through the enclosing MergeView's DataContext, so every entry
+        // resolves the same commands and picks up new ones if that DataContext is replaced.
         item.Bind(FileQueueItem.MoveUpCommandProperty,
-            new Binding("DataContext.MoveFileUpCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileUpCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         item.Bind(FileQueueItem.MoveDownCommandProperty,
-            new Binding("DataContext.MoveFileDownCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileDownCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         item.Bind(FileQueueItem.RemoveCommandProperty,
-            new Binding("DataContext.RemoveFileCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.RemoveFileCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         return item;
     }
 }

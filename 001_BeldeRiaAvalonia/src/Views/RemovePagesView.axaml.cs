@@ -12,6 +12,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
+using Avalonia.Input;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
@@ -210,8 +211,7 @@ public partial class RemovePagesView : UserControl
     }
 
     /// <summary>
-    /// Builds the title block, a 1 px divider line, and a warning strip. The strip is shown only
-    /// while IsWarningVisible is true and displays WarningMessage.
+    /// Builds the title block and a 1 px divider line.
     /// </summary>
     private Control BuildHeader()
     {
@@ -237,39 +237,6 @@ public partial class RemovePagesView : UserControl
                     [!Border.BackgroundProperty] = new DynamicResourceExtension("ShellBorderBrush"),
                     Margin = new Thickness(0, 8, 0, 0),
                 },
-                new Border
-                {
-                    Classes = { "shell-card" },
-                    [!Visual.IsVisibleProperty] = new Binding("IsWarningVisible"),
-                    Child = new Grid
-                    {
-                        ColumnDefinitions = new ColumnDefinitions("Auto,*"),
-                        ColumnSpacing = 12,
-                        Children =
-                        {
-                            new Border
-                            {
-                                // A 10 px square with corner radius 999 renders as a round dot,
-                                // because a radius larger than half the side is clamped to a full
-                                // curve.
-                                [!Border.BackgroundProperty] = new DynamicResourceExtension("WarningBrush"),
-                                Width = 10,
-                                Height = 10,
-                                CornerRadius = new CornerRadius(999),
-                                VerticalAlignment = VerticalAlignment.Center,
-                            },
-                            new TextBlock
-                            {
-                                [Grid.ColumnProperty] = 1,
-                                [!TextBlock.TextProperty] = new Binding("WarningMessage"),
-                                Classes = { "subtle-text" },
-                                FontSize = 15,
-                                TextWrapping = TextWrapping.Wrap,
-                                VerticalAlignment = VerticalAlignment.Center,
-                            },
-                        },
-                    },
-                },
             },
         };
     }
@@ -291,7 +258,7 @@ public partial class RemovePagesView : UserControl
             Classes = { "queue-list" },
             [!ItemsControl.ItemsSourceProperty] = new Binding("Pages"),
             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPage"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
             ItemsPanel = new FuncTemplate<Panel?>(BuildPagesItemsPanel),
             ItemTemplate = new FuncDataTemplate<PageItem>((_, _) => BuildPageItemTemplate()),
         };
@@ -305,14 +272,14 @@ public partial class RemovePagesView : UserControl
         // than growing sideways.
         ScrollViewer.SetHorizontalScrollBarVisibility(pagesListBox, ScrollBarVisibility.Disabled);
 
-        // The empty state uses the "!HasDocument" negation binding, so it shows exactly while the
+        // The empty state uses the "!HasPages" negation binding, so it shows exactly while the
         // side panel and the document-only rows are hidden. It shares a grid cell with the list
         // box. Because it is the later child it draws on top, and the -36 top margin lifts it
         // above the cell's vertical centre.
         var emptyState = new Border
         {
             Name = "ResponsiveEmptyState",
-            [!Visual.IsVisibleProperty] = new Binding("!HasDocument"),
+            [!Visual.IsVisibleProperty] = new Binding("!HasPages"),
             Classes = { "merge-empty-state" },
             Padding = new Thickness(28),
             MaxWidth = 420,
@@ -342,7 +309,7 @@ public partial class RemovePagesView : UserControl
                                     // and "Select PDF" buttons. Its transparent background, zero
                                     // border, zero padding and zero minimum sizes strip the button
                                     // chrome, so only the orb border shows.
-                                    [!Button.CommandProperty] = new Binding("SelectPdfCommand"),
+                                    [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center,
                                     Background = Brushes.Transparent,
@@ -407,7 +374,7 @@ public partial class RemovePagesView : UserControl
                                 // depends on the command itself.
                                 Classes = { "secondary" },
                                 Content = "Browse PDF",
-                                [!Button.CommandProperty] = new Binding("SelectPdfCommand"),
+                                [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                 HorizontalAlignment = HorizontalAlignment.Center,
                                 MinWidth = 160,
                             },
@@ -447,7 +414,7 @@ public partial class RemovePagesView : UserControl
                         // IsIdle gate on the list.
                         RowDefinitions = new RowDefinitions("Auto,Auto"),
                         RowSpacing = 12,
-                        [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+                        [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
                         Children =
                         {
                             new WrapPanel
@@ -465,13 +432,13 @@ public partial class RemovePagesView : UserControl
                                         // bound to the same command as the empty-state buttons.
                                         Classes = { "primary" },
                                         Content = "Select PDF",
-                                        [!Button.CommandProperty] = new Binding("SelectPdfCommand"),
+                                        [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                     },
                                     new Button
                                     {
                                         Classes = { "secondary" },
                                         Content = "Restore All",
-                                        [!Button.CommandProperty] = new Binding("RestoreAllCommand"),
+                                        [!Button.CommandProperty] = new Binding("RestoreAllPagesCommand"),
                                     },
                                 },
                             },
@@ -481,7 +448,7 @@ public partial class RemovePagesView : UserControl
                                 Orientation = Orientation.Horizontal,
                                 ItemSpacing = 10,
                                 LineSpacing = 10,
-                                [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+                                [!Visual.IsVisibleProperty] = new Binding("HasPages"),
                                 Children =
                                 {
                                     new StatBadge
@@ -490,7 +457,7 @@ public partial class RemovePagesView : UserControl
                                         // with a loaded document. Its value text comes
                                         // preformatted from TotalPagesText.
                                         Label = "Pages",
-                                        [!StatBadge.ValueProperty] = new Binding("TotalPagesText"),
+                                        [!StatBadge.ValueProperty] = new Binding("PageCount"),
                                     },
                                 },
                             },
@@ -502,7 +469,7 @@ public partial class RemovePagesView : UserControl
                         Classes = { "soft-card" },
                         Padding = new Thickness(12, 10, 12, 10),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+                        [!Visual.IsVisibleProperty] = new Binding("HasPages"),
                         Child = new TextBlock
                         {
                             Text = "Remove pages directly from the queue. The right side will reflect the active page and removal count.",
@@ -522,9 +489,9 @@ public partial class RemovePagesView : UserControl
                     new TextBlock
                     {
                         [Grid.RowProperty] = 3,
-                        [!TextBlock.TextProperty] = new Binding("SourceFilePath"),
+                        [!TextBlock.TextProperty] = new Binding("InputPath"),
                         Classes = { "field-label" },
-                        [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+                        [!Visual.IsVisibleProperty] = new Binding("HasPages"),
                     },
                 },
             },
@@ -599,7 +566,7 @@ public partial class RemovePagesView : UserControl
             MinHeight = 0,
             RowDefinitions = new RowDefinitions("*,Auto"),
             RowSpacing = 12,
-            [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+            [!Visual.IsVisibleProperty] = new Binding("HasPages"),
             Children =
             {
                 new ScrollViewer
@@ -647,12 +614,12 @@ public partial class RemovePagesView : UserControl
                                                         // so any number formatting is done before the value
                                                         // reaches this view.
                                                         Label = "Removed",
-                                                        [!StatBadge.ValueProperty] = new Binding("RemovedCountText"),
+                                                        [!StatBadge.ValueProperty] = new Binding("RemovedPageCount"),
                                                     },
                                                     new StatBadge
                                                     {
                                                         Label = "Remain",
-                                                        [!StatBadge.ValueProperty] = new Binding("RemainingCountText"),
+                                                        [!StatBadge.ValueProperty] = new Binding("RemainingPageCount"),
                                                     },
                                                 },
                                             },
@@ -667,14 +634,14 @@ public partial class RemovePagesView : UserControl
                                                         // is capped at two lines and trimmed with an
                                                         // ellipsis, which keeps the card height stable for
                                                         // long text.
-                                                        [!TextBlock.TextProperty] = new Binding("ActivePageTitle"),
+                                                        [!TextBlock.TextProperty] = new Binding("SelectedPageLabelDisplay"),
                                                         Classes = { "body-text" },
                                                         FontWeight = FontWeight.SemiBold,
                                                         TextWrapping = TextWrapping.Wrap,
                                                     },
                                                     new TextBlock
                                                     {
-                                                        [!TextBlock.TextProperty] = new Binding("ActivePageDescription"),
+                                                        [!TextBlock.TextProperty] = new Binding("SelectedPageDetailsDisplay"),
                                                         Classes = { "subtle-text" },
                                                         MaxLines = 2,
                                                         TextTrimming = TextTrimming.CharacterEllipsis,
@@ -693,7 +660,7 @@ public partial class RemovePagesView : UserControl
                                                         // Reads PageNumber through SelectedPage and shows
                                                         // "-" in place of a null page number.
                                                         Label = "Page",
-                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.PageNumber") { TargetNullValue = "-" },
+                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.OriginalNumber") { TargetNullValue = "-" },
                                                     },
                                                 },
                                             },
@@ -764,14 +731,14 @@ public partial class RemovePagesView : UserControl
                         Text = "Mark pages for removal from the queue, then save the cleaned PDF.",
                         Classes = { "subtle-text" },
                         TextWrapping = TextWrapping.Wrap,
-                        [!Visual.IsVisibleProperty] = new Binding("ShowRemoveAction"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsIdleState"),
                     },
                     new Border
                     {
                         Classes = { "soft-card" },
                         Padding = new Thickness(12),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("IsProcessing"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsProcessingState"),
                         Child = new StackPanel
                         {
                             Spacing = 10,
@@ -790,13 +757,13 @@ public partial class RemovePagesView : UserControl
                                             // StatusTitle and StatusMessage are also bound by the
                                             // error block. Both blocks show the same text whenever
                                             // both flags are set.
-                                            [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                                            [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                             Classes = { "body-text" },
                                             FontWeight = FontWeight.SemiBold,
                                         },
                                         new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                                            [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                             Classes = { "subtle-text" },
                                         },
                                     },
@@ -813,7 +780,7 @@ public partial class RemovePagesView : UserControl
                         Classes = { "soft-card" },
                         Padding = new Thickness(12),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("IsCompleted"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsSuccessState"),
                         Child = new StackPanel
                         {
                             Spacing = 10,
@@ -829,9 +796,10 @@ public partial class RemovePagesView : UserControl
                                     {
                                         new TextBlock
                                         {
-                                            // A fixed label. Only the path beneath it comes from
-                                            // the DataContext.
-                                            Text = "✓ Pages removed",
+                                            // The result text the view model wrote, with the
+                                            // free-plan note when there is one.
+                                            [!TextBlock.TextProperty] = new Binding("Operation.ResultSummary"),
+                                            TextWrapping = TextWrapping.Wrap,
                                             Classes = { "body-text" },
                                             FontWeight = FontWeight.SemiBold,
                                         },
@@ -842,7 +810,7 @@ public partial class RemovePagesView : UserControl
                                         },
                                         new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Binding("OutputPath"),
+                                            [!TextBlock.TextProperty] = new Binding("CompletedOutputPath"),
                                             Classes = { "subtle-text" },
                                             TextWrapping = TextWrapping.Wrap,
                                         },
@@ -860,7 +828,7 @@ public partial class RemovePagesView : UserControl
                                         new Button
                                         {
                                             Classes = { "primary" },
-                                            [!Button.CommandProperty] = new Binding("RemoveAgainCommand"),
+                                            [!Button.CommandProperty] = new Binding("ResetRemoveStateCommand"),
                                             Content = "Remove Again",
                                         },
                                     },
@@ -873,7 +841,7 @@ public partial class RemovePagesView : UserControl
                         Classes = { "soft-card" },
                         Padding = new Thickness(12),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("HasError"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsErrorState"),
                         Child = new StackPanel
                         {
                             Spacing = 10,
@@ -892,7 +860,7 @@ public partial class RemovePagesView : UserControl
                                         {
                                             // The same binding as the processing block's title, so
                                             // the heading shows whatever status title is current.
-                                            [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                                            [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                             Classes = { "body-text" },
                                             FontWeight = FontWeight.SemiBold,
                                         },
@@ -903,7 +871,7 @@ public partial class RemovePagesView : UserControl
                                         },
                                         new TextBlock
                                         {
-                                            [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                                            [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                             Classes = { "subtle-text" },
                                             TextWrapping = TextWrapping.Wrap,
                                         },
@@ -922,13 +890,13 @@ public partial class RemovePagesView : UserControl
                                             // bindings. Whether each is allowed depends on that
                                             // command's own availability.
                                             Classes = { "primary" },
-                                            [!Button.CommandProperty] = new Binding("RetryCommand"),
+                                            [!Button.CommandProperty] = new Binding("RetryRemoveCommand"),
                                             Content = "Retry",
                                         },
                                         new Button
                                         {
                                             Classes = { "secondary" },
-                                            [!Button.CommandProperty] = new Binding("ChooseLocationCommand"),
+                                            [!Button.CommandProperty] = new Binding("ChooseOutputLocationCommand"),
                                             Content = "Choose Location",
                                         },
                                     },
@@ -939,11 +907,11 @@ public partial class RemovePagesView : UserControl
                     new Button
                     {
                         Classes = { "primary" },
-                        [!Button.CommandProperty] = new Binding("RemovePagesCommand"),
+                        [!Button.CommandProperty] = new Binding("ExecuteRemoveCommand"),
                         Content = "Remove Pages",
                         HorizontalAlignment = HorizontalAlignment.Stretch,
-                        [!Visual.IsVisibleProperty] = new Binding("ShowRemoveAction"),
-                        [!InputElement.IsEnabledProperty] = new Binding("CanRemove"),
+                        [!Visual.IsVisibleProperty] = new Binding("IsIdleState"),
+                        [!InputElement.IsEnabledProperty] = new Binding("CanRemovePages"),
                     },
                 },
             },

@@ -4,6 +4,7 @@
  * model, returns silently if the file or folder is missing, and otherwise passes it to the shell.
  */
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using BeldeRia.Avalonia.Services;
 using BeldeRia.Core.ViewModels;
@@ -16,7 +17,10 @@ public partial class RemovePagesView : UserControl
 {
     public RemovePagesView()
     {
-        InitializeComponent();
+        BuildLayout();
+        // handledEventsToo lets this handler still see presses that a child, such as the row's
+        // button, has already handled.
+        AddHandler(InputElement.PointerPressedEvent, OnPagePointerPressed, handledEventsToo: true);
 
         // Each width handed to this callback is reapplied to the two-pane grid.
         ResponsiveViewModeHelper.Attach(this, width =>
@@ -26,6 +30,8 @@ public partial class RemovePagesView : UserControl
                 width);
         });
     }
+
+    private Grid ResponsiveTwoPaneGrid => this.FindControl<Grid>("ResponsiveTwoPaneGrid");
 
     private void OpenOutputFolder_Click(object? sender, RoutedEventArgs e)
     {

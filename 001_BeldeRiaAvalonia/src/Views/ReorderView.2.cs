@@ -1,6 +1,6 @@
 /*
- * Builds a template whose every Build call creates a new VirtualizingStackPanel for laying out
- * items.
+ * Builds the page list's templates: every Build call creates a new VirtualizingStackPanel for
+ * laying out items, and each page gets the row card whose markup is ReorderView.axaml.
  */
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
@@ -9,9 +9,22 @@ namespace BeldeRia.Avalonia.Views
 {
     public partial class ReorderView : UserControl
     {
-        private static ITemplate<Panel?> CreateItemsPanel()
+        private static ITemplate<Panel?> CreatePagesItemsPanel()
         {
             return new FuncTemplate<Panel?>(() => new VirtualizingStackPanel());
+        }
+
+        private static IDataTemplate CreatePageItemTemplate()
+        {
+            return new FuncDataTemplate<PageItem>((_, _) => new ReorderPageCard());
+        }
+    }
+
+    public partial class ReorderPageCard : UserControl
+    {
+        public ReorderPageCard()
+        {
+            InitializeComponent();
         }
     }
 }

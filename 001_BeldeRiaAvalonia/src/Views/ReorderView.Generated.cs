@@ -160,9 +160,7 @@ namespace BeldeRia.Avalonia.Views
         }
 
         /// <summary>
-        /// Builds the title block, a divider and a warning strip. The strip's visibility and text
-        /// come from HasWarning and WarningMessage, so it appears only when the data context
-        /// reports a warning.
+        /// Builds the title block and a divider.
         /// </summary>
         private static Control CreateHeader()
         {
@@ -191,48 +189,6 @@ namespace BeldeRia.Avalonia.Views
             // current ShellBorderBrush.
             BindResource(divider, Border.BackgroundProperty, "ShellBorderBrush");
             header.Children.Add(divider);
-
-            // The whole card hides when HasWarning is false, and a hidden control takes no layout
-            // space, so the header shrinks.
-            var warningCard = new Border
-            {
-                Classes = { "shell-card" },
-                [!Visual.IsVisibleProperty] = new Binding("HasWarning")
-            };
-            header.Children.Add(warningCard);
-
-            // An Auto column holds the dot and a star column holds the text, so long warnings wrap
-            // instead of widening the header.
-            var warningGrid = new Grid
-            {
-                ColumnDefinitions = new ColumnDefinitions("Auto,*"),
-                ColumnSpacing = 12
-            };
-            warningCard.Child = warningGrid;
-
-            // A radius of 999 is far larger than half the 10 px side, so the square draws as a
-            // circle.
-            var warningDot = new Border
-            {
-                Width = 10,
-                Height = 10,
-                CornerRadius = new CornerRadius(999),
-                VerticalAlignment = VerticalAlignment.Center
-            };
-            BindResource(warningDot, Border.BackgroundProperty, "WarningBrush");
-            warningGrid.Children.Add(warningDot);
-
-            var warningText = new TextBlock
-            {
-                Classes = { "subtle-text" },
-                FontSize = 15,
-                TextWrapping = TextWrapping.Wrap,
-                VerticalAlignment = VerticalAlignment.Center,
-                [!TextBlock.TextProperty] = new Binding("WarningMessage")
-            };
-            // Column 1 places the text beside the dot.
-            Grid.SetColumn(warningText, 1);
-            warningGrid.Children.Add(warningText);
 
             return header;
         }
@@ -265,7 +221,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 RowDefinitions = new RowDefinitions("Auto,Auto"),
                 RowSpacing = 12,
-                [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy")
+                [!InputElement.IsEnabledProperty] = new Binding("CanEditPages")
             };
             queueGrid.Children.Add(actionsGrid);
 
@@ -283,7 +239,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "primary" },
                 Content = "Select PDF",
-                [!Button.CommandProperty] = new Binding("SelectPdfCommand")
+                [!Button.CommandProperty] = new Binding("PickInputFileCommand")
             });
 
             actionButtons.Children.Add(new Button
@@ -309,7 +265,7 @@ namespace BeldeRia.Avalonia.Views
             statsPanel.Children.Add(new StatBadge
             {
                 Label = "Pages",
-                [!StatBadge.ValueProperty] = new Binding("PageCountText")
+                [!StatBadge.ValueProperty] = new Binding("PageCount")
             });
 
             // Sits in queue row 1 and hides with HasPages, so the hint appears only once pages
@@ -344,7 +300,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "queue-list" },
                 [!ItemsControl.ItemsSourceProperty] = new Binding("Pages"),
                 [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPage"),
-                [!InputElement.IsEnabledProperty] = new Binding("IsNotBusy")
+                [!InputElement.IsEnabledProperty] = new Binding("CanEditPages")
             };
             // Registered so that the list can be found by name in this view's scope.
             nameScope.Register("PagesListBox", pagesListBox);
@@ -371,7 +327,7 @@ namespace BeldeRia.Avalonia.Views
             var statusText = new TextBlock
             {
                 Classes = { "field-label" },
-                [!TextBlock.TextProperty] = new Binding("StatusMessage"),
+                [!TextBlock.TextProperty] = new Binding("QueueSummary"),
                 [!Visual.IsVisibleProperty] = new Binding("HasPages")
             };
             Grid.SetRow(statusText, 3);
@@ -434,7 +390,7 @@ namespace BeldeRia.Avalonia.Views
                 Padding = new Thickness(0),
                 MinWidth = 0,
                 MinHeight = 0,
-                [!Button.CommandProperty] = new Binding("SelectPdfCommand")
+                [!Button.CommandProperty] = new Binding("PickInputFileCommand")
             };
             dropZoneGrid.Children.Add(orbButton);
 
@@ -498,7 +454,7 @@ namespace BeldeRia.Avalonia.Views
                 Content = "Browse PDF",
                 HorizontalAlignment = HorizontalAlignment.Center,
                 MinWidth = 160,
-                [!Button.CommandProperty] = new Binding("SelectPdfCommand")
+                [!Button.CommandProperty] = new Binding("PickInputFileCommand")
             });
 
             var browseHint = new TextBlock
@@ -572,7 +528,7 @@ namespace BeldeRia.Avalonia.Views
                 Text = "Use the page queue controls to fine-tune order, then save the updated PDF.",
                 Classes = { "subtle-text" },
                 TextWrapping = TextWrapping.Wrap,
-                [!Visual.IsVisibleProperty] = new Binding("IsIdle")
+                [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
             });
 
             // Each of these three cards shows or hides itself through its own flag; they share
@@ -586,17 +542,17 @@ namespace BeldeRia.Avalonia.Views
             {
                 ColumnDefinitions = new ColumnDefinitions("*,*"),
                 ColumnSpacing = 8,
-                [!Visual.IsVisibleProperty] = new Binding("IsIdle")
+                [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
             };
             actionsStack.Children.Add(moveGrid);
 
             // The button's enabled state follows the CanExecute of the bound command, so whether a
             // move is allowed is decided by the command, not by the view.
-            var moveUpButton = CreateIconButton("\uE70E", "MoveUpCommand");
+            var moveUpButton = CreateIconButton("\uE70E", "MoveSelectedUpCommand");
             Grid.SetColumn(moveUpButton, 0);
             moveGrid.Children.Add(moveUpButton);
 
-            var moveDownButton = CreateIconButton("\uE70D", "MoveDownCommand");
+            var moveDownButton = CreateIconButton("\uE70D", "MoveSelectedDownCommand");
             Grid.SetColumn(moveDownButton, 1);
             moveGrid.Children.Add(moveDownButton);
 
@@ -607,8 +563,8 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "primary" },
                 Content = "Save Reordered PDF",
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                [!Button.CommandProperty] = new Binding("SaveCommand"),
-                [!Visual.IsVisibleProperty] = new Binding("IsIdle")
+                [!Button.CommandProperty] = new Binding("SaveReorderCommand"),
+                [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
             });
 
             return sidePane;
@@ -645,7 +601,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "body-text" },
                 FontWeight = FontWeight.SemiBold,
                 TextWrapping = TextWrapping.Wrap,
-                [!TextBlock.TextProperty] = new Binding("ActivePageTitle")
+                [!TextBlock.TextProperty] = new Binding("SelectedPageLabelDisplay")
             });
 
             // MaxLines 2 with a character ellipsis caps the details at two lines and trims
@@ -655,7 +611,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "subtle-text" },
                 MaxLines = 2,
                 TextTrimming = TextTrimming.CharacterEllipsis,
-                [!TextBlock.TextProperty] = new Binding("ActivePageDetails")
+                [!TextBlock.TextProperty] = new Binding("SelectedPageDetailsDisplay")
             });
 
             var positionBadges = new WrapPanel
@@ -671,13 +627,13 @@ namespace BeldeRia.Avalonia.Views
             positionBadges.Children.Add(new StatBadge
             {
                 Label = "Original",
-                [!StatBadge.ValueProperty] = new Binding("SelectedPage.OriginalPageNumber") { TargetNullValue = "-" }
+                [!StatBadge.ValueProperty] = new Binding("SelectedPage.OriginalNumber") { TargetNullValue = "-" }
             });
 
             positionBadges.Children.Add(new StatBadge
             {
                 Label = "Current",
-                [!StatBadge.ValueProperty] = new Binding("SelectedPage.CurrentPosition") { TargetNullValue = "-" }
+                [!StatBadge.ValueProperty] = new Binding("SelectedPage.DisplayNumber") { TargetNullValue = "-" }
             });
 
             return activePageCard;
@@ -761,7 +717,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "soft-card" },
                 Padding = new Thickness(12),
                 CornerRadius = new CornerRadius(14),
-                [!Visual.IsVisibleProperty] = new Binding("IsProcessing")
+                [!Visual.IsVisibleProperty] = new Binding("IsProcessingState")
             };
 
             var processingStack = new StackPanel { Spacing = 10 };
@@ -774,13 +730,13 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "body-text" },
                 FontWeight = FontWeight.SemiBold,
-                [!TextBlock.TextProperty] = new Binding("StatusTitle")
+                [!TextBlock.TextProperty] = new Binding("WorkflowTitle")
             });
 
             textStack.Children.Add(new TextBlock
             {
                 Classes = { "subtle-text" },
-                [!TextBlock.TextProperty] = new Binding("StatusDetail")
+                [!TextBlock.TextProperty] = new Binding("WorkflowMessage")
             });
 
             // Indeterminate, so the bar animates continuously and never shows an amount.
@@ -800,7 +756,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "soft-card" },
                 Padding = new Thickness(12),
                 CornerRadius = new CornerRadius(14),
-                [!Visual.IsVisibleProperty] = new Binding("IsCompleted")
+                [!Visual.IsVisibleProperty] = new Binding("IsSuccessState")
             };
 
             var completedStack = new StackPanel { Spacing = 10 };
@@ -809,11 +765,11 @@ namespace BeldeRia.Avalonia.Views
             var textStack = new StackPanel { Spacing = 4 };
             completedStack.Children.Add(textStack);
 
-            // A fixed success line; the check mark is a literal character, not a glyph from the
-            // icon font.
+            // The result text the view model wrote, with the free-plan note when there is one.
             textStack.Children.Add(new TextBlock
             {
-                Text = "✓ Reorder complete",
+                [!TextBlock.TextProperty] = new Binding("Operation.ResultSummary"),
+                TextWrapping = TextWrapping.Wrap,
                 Classes = { "body-text" },
                 FontWeight = FontWeight.SemiBold
             });
@@ -829,7 +785,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "subtle-text" },
                 TextWrapping = TextWrapping.Wrap,
-                [!TextBlock.TextProperty] = new Binding("OutputPath")
+                [!TextBlock.TextProperty] = new Binding("CompletedOutputPath")
             });
 
             var completedButtons = new WrapPanel
@@ -862,7 +818,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "primary" },
                 Content = "Save Again",
-                [!Button.CommandProperty] = new Binding("SaveAgainCommand")
+                [!Button.CommandProperty] = new Binding("ResetReorderStateCommand")
             });
 
             return completedCard;
@@ -879,7 +835,7 @@ namespace BeldeRia.Avalonia.Views
                 Classes = { "soft-card" },
                 Padding = new Thickness(12),
                 CornerRadius = new CornerRadius(14),
-                [!Visual.IsVisibleProperty] = new Binding("IsFailed")
+                [!Visual.IsVisibleProperty] = new Binding("IsErrorState")
             };
 
             var failedStack = new StackPanel { Spacing = 10 };
@@ -892,7 +848,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "body-text" },
                 FontWeight = FontWeight.SemiBold,
-                [!TextBlock.TextProperty] = new Binding("StatusTitle")
+                [!TextBlock.TextProperty] = new Binding("WorkflowTitle")
             });
 
             textStack.Children.Add(new TextBlock
@@ -905,7 +861,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "subtle-text" },
                 TextWrapping = TextWrapping.Wrap,
-                [!TextBlock.TextProperty] = new Binding("StatusDetail")
+                [!TextBlock.TextProperty] = new Binding("WorkflowMessage")
             });
 
             var failedButtons = new WrapPanel
@@ -920,14 +876,14 @@ namespace BeldeRia.Avalonia.Views
             {
                 Classes = { "primary" },
                 Content = "Retry",
-                [!Button.CommandProperty] = new Binding("RetryCommand")
+                [!Button.CommandProperty] = new Binding("RetrySaveReorderCommand")
             });
 
             failedButtons.Children.Add(new Button
             {
                 Classes = { "secondary" },
                 Content = "Choose Location",
-                [!Button.CommandProperty] = new Binding("ChooseLocationCommand")
+                [!Button.CommandProperty] = new Binding("ChooseOutputLocationCommand")
             });
 
             return failedCard;

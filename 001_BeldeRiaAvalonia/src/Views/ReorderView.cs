@@ -75,6 +75,18 @@ public partial class ReorderView : UserControl
     /// </summary>
     private ReorderViewModel? _attachedViewModel;
 
+    // Controls that InitializeComponent registers in this view's name scope.
+    private Grid ResponsiveTwoPaneGrid => this.FindControl<Grid>("ResponsiveTwoPaneGrid");
+    private ListBox PagesListBox => this.FindControl<ListBox>("PagesListBox");
+    private Border DragGhost => this.FindControl<Border>("DragGhost");
+    private Canvas DragCanvas => this.FindControl<Canvas>("DragCanvas");
+    private TextBlock DragGhostOrderText => this.FindControl<TextBlock>("DragGhostOrderText");
+    private TextBlock DragGhostText => this.FindControl<TextBlock>("DragGhostText");
+    private TextBlock DragGhostPositionText => this.FindControl<TextBlock>("DragGhostPositionText");
+    private Image ActivePagePreviewImage => this.FindControl<Image>("ActivePagePreviewImage");
+    private TextBlock ActivePagePreviewPlaceholder => this.FindControl<TextBlock>("ActivePagePreviewPlaceholder");
+    private ProgressBar ActivePagePreviewLoading => this.FindControl<ProgressBar>("ActivePagePreviewLoading");
+
     public ReorderView()
     {
         InitializeComponent();

@@ -28,17 +28,6 @@ namespace BeldeRia.Avalonia.Views;
 public partial class RotateView : UserControl
 {
     /// <summary>
-    /// The constructor only calls BuildLayout, so every control, style, binding and registered name
-    /// exists as soon as the view is created, before any DataContext is assigned.
-    /// </summary>
-    public RotateView()
-    {
-        // Any change to the visual tree belongs in BuildLayout, because nothing else builds or
-        // adds children here.
-        BuildLayout();
-    }
-
-    /// <summary>
     /// Matches each ListBoxItem that is a direct child of a ListBox with the queue-list class. The
     /// nullable parameter is the selector a Style lambda passes in, and the chain is built on top
     /// of it. The queue list below carries that class, so these rules reach only its items.
@@ -125,9 +114,9 @@ public partial class RotateView : UserControl
         {
             Setters = { new Setter(Border.BackgroundProperty, new DynamicResourceExtension("PrimaryBlueBrush")) }
         });
-        // White text for the selected item, applied only to TextBlocks named BadgeText within the
+        // White text for the selected item, applied only to TextBlocks of class badge-text within the
         // selected item. An immutable brush is used because white never changes with the theme.
-        Styles.Add(new Style(x => SelectedQueueItem(x).Descendant().OfType<TextBlock>().Name("BadgeText"))
+        Styles.Add(new Style(x => SelectedQueueItem(x).Descendant().OfType<TextBlock>().Class("badge-text"))
         {
             Setters = { new Setter(TextBlock.ForegroundProperty, new ImmutableSolidColorBrush(Colors.White)) }
         });
@@ -170,8 +159,7 @@ public partial class RotateView : UserControl
             }
         });
 
-        // Header stack: title, subtitle, a 1-pixel divider, then a status card. The status card is
-        // shown only while HasStatusMessage is true, and its text comes from StatusMessage.
+        // Header stack: title, subtitle and a 1-pixel divider.
         var header = new StackPanel
         {
             Spacing = 4,
@@ -189,39 +177,6 @@ public partial class RotateView : UserControl
                     Height = 1,
                     [!Border.BackgroundProperty] = new DynamicResourceExtension("ShellBorderBrush"),
                     Margin = new Thickness(0, 8, 0, 0)
-                },
-                new Border
-                {
-                    Classes = { "shell-card" },
-                    [!Visual.IsVisibleProperty] = new Binding("HasStatusMessage"),
-                    Child = new Grid
-                    {
-                        ColumnDefinitions = new ColumnDefinitions("Auto,*"),
-                        ColumnSpacing = 12,
-                        Children =
-                        {
-                            new Border
-                            {
-                                // A 10 by 10 dot whose 999 corner radius exceeds half its size, so
-                                // it renders as a full circle. It is coloured with the warning
-                                // brush beside the status text.
-                                [!Border.BackgroundProperty] = new DynamicResourceExtension("WarningBrush"),
-                                Width = 10,
-                                Height = 10,
-                                CornerRadius = new CornerRadius(999),
-                                VerticalAlignment = VerticalAlignment.Center
-                            },
-                            new TextBlock
-                            {
-                                [Grid.ColumnProperty] = 1,
-                                [!TextBlock.TextProperty] = new Binding("StatusMessage"),
-                                Classes = { "subtle-text" },
-                                FontSize = 15,
-                                TextWrapping = TextWrapping.Wrap,
-                                VerticalAlignment = VerticalAlignment.Center
-                            }
-                        }
-                    }
                 }
             }
         };
@@ -237,10 +192,10 @@ public partial class RotateView : UserControl
             Classes = { "queue-list" },
             [!ItemsControl.ItemsSourceProperty] = new Binding("Pages"),
             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPage"),
-            [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+            [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
             [ScrollViewer.VerticalScrollBarVisibilityProperty] = ScrollBarVisibility.Auto,
             [ScrollViewer.HorizontalScrollBarVisibilityProperty] = ScrollBarVisibility.Disabled,
-            ItemsPanel = new FuncTemplate<Panel?>(CreatePagesItemsPanel),
+            ItemsPanel = PagesItemsPanel,
             ItemTemplate = new FuncDataTemplate<RotatePageItem>((item, scope) => CreatePageItemView(item, scope))
         };
 
@@ -250,7 +205,7 @@ public partial class RotateView : UserControl
         var emptyState = new Border
         {
             Name = "ResponsiveEmptyState",
-            [!Visual.IsVisibleProperty] = new Binding("!HasDocument"),
+            [!Visual.IsVisibleProperty] = new Binding("!HasPages"),
             Classes = { "merge-empty-state" },
             Padding = new Thickness(28),
             MaxWidth = 420,
@@ -279,7 +234,7 @@ public partial class RotateView : UserControl
                                     // The orb, the Browse PDF button below and the Select PDF
                                     // button in the card all bind SelectPdfCommand. Any of them
                                     // starts the same document selection.
-                                    [!Button.CommandProperty] = new Binding("SelectPdfCommand"),
+                                    [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center,
                                     Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
@@ -342,7 +297,7 @@ public partial class RotateView : UserControl
                                 // appear after loading.
                                 Classes = { "secondary" },
                                 Content = "Browse PDF",
-                                [!Button.CommandProperty] = new Binding("SelectPdfCommand"),
+                                [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                 HorizontalAlignment = HorizontalAlignment.Center,
                                 MinWidth = 160
                             },
@@ -381,7 +336,7 @@ public partial class RotateView : UserControl
                         // reset while a save runs.
                         RowDefinitions = new RowDefinitions("Auto,Auto"),
                         RowSpacing = 12,
-                        [!InputElement.IsEnabledProperty] = new Binding("IsIdle"),
+                        [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
                         Children =
                         {
                             new WrapPanel
@@ -401,13 +356,13 @@ public partial class RotateView : UserControl
                                         // button uses after a successful save.
                                         Classes = { "primary" },
                                         Content = "Select PDF",
-                                        [!Button.CommandProperty] = new Binding("SelectPdfCommand")
+                                        [!Button.CommandProperty] = new Binding("PickInputFileCommand")
                                     },
                                     new Button
                                     {
                                         Classes = { "secondary" },
                                         Content = "Reset Rotation",
-                                        [!Button.CommandProperty] = new Binding("ResetCommand")
+                                        [!Button.CommandProperty] = new Binding("ResetRotationStateCommand")
                                     }
                                 }
                             },
@@ -417,7 +372,7 @@ public partial class RotateView : UserControl
                                 Orientation = Orientation.Horizontal,
                                 ItemSpacing = 10,
                                 LineSpacing = 10,
-                                [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+                                [!Visual.IsVisibleProperty] = new Binding("HasPages"),
                                 Children =
                                 {
                                     new StatBadge
@@ -426,7 +381,7 @@ public partial class RotateView : UserControl
                                         // PageCountText is already text, so the view does no
                                         // formatting.
                                         Label = "Pages",
-                                        [!StatBadge.ValueProperty] = new Binding("PageCountText")
+                                        [!StatBadge.ValueProperty] = new Binding("PageCount")
                                     }
                                 }
                             }
@@ -438,7 +393,7 @@ public partial class RotateView : UserControl
                         Classes = { "soft-card" },
                         Padding = new Thickness(12, 10, 12, 10),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+                        [!Visual.IsVisibleProperty] = new Binding("HasPages"),
                         Child = new TextBlock
                         {
                             Text = "Click rotate on any page to cycle 0°, 90°, 180°, and 270°. The preview follows the selected page.",
@@ -456,7 +411,7 @@ public partial class RotateView : UserControl
                         [Grid.RowProperty] = 3,
                         [!TextBlock.TextProperty] = new Binding("QueueSummary"),
                         Classes = { "field-label" },
-                        [!Visual.IsVisibleProperty] = new Binding("HasDocument")
+                        [!Visual.IsVisibleProperty] = new Binding("HasPages")
                     }
                 }
             }
@@ -485,7 +440,7 @@ public partial class RotateView : UserControl
                         // clockwise.
                         LayoutTransform = new RotateTransform
                         {
-                            [!RotateTransform.AngleProperty] = new Binding("SelectedPage.Angle")
+                            [!RotateTransform.AngleProperty] = new Binding("SelectedPage.RotationAngle")
                             {
                                 FallbackValue = "0",
                                 TargetNullValue = "0"
@@ -544,7 +499,7 @@ public partial class RotateView : UserControl
             MinHeight = 0,
             RowDefinitions = new RowDefinitions("*,Auto"),
             RowSpacing = 12,
-            [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
+            [!Visual.IsVisibleProperty] = new Binding("HasPages"),
             Children =
             {
                 new ScrollViewer
@@ -588,7 +543,7 @@ public partial class RotateView : UserControl
                                                         // RotatedCountText is shown as given, so the count
                                                         // of changed pages is formatted by the view model.
                                                         Label = "Rotated",
-                                                        [!StatBadge.ValueProperty] = new Binding("RotatedCountText")
+                                                        [!StatBadge.ValueProperty] = new Binding("RotatedPageCount")
                                                     }
                                                 }
                                             },
@@ -602,14 +557,14 @@ public partial class RotateView : UserControl
                                                         // The file name is wrapped in full. The path below
                                                         // it stops after two lines with an ellipsis, so a
                                                         // deep path cannot push the badges down.
-                                                        [!TextBlock.TextProperty] = new Binding("FileName"),
+                                                        [!TextBlock.TextProperty] = new Binding("SelectedFile.FileName"),
                                                         Classes = { "body-text" },
                                                         FontWeight = FontWeight.SemiBold,
                                                         TextWrapping = TextWrapping.Wrap
                                                     },
                                                     new TextBlock
                                                     {
-                                                        [!TextBlock.TextProperty] = new Binding("FilePath"),
+                                                        [!TextBlock.TextProperty] = new Binding("SelectedFile.FilePath"),
                                                         Classes = { "subtle-text" },
                                                         MaxLines = 2,
                                                         TextTrimming = TextTrimming.CharacterEllipsis
@@ -629,12 +584,12 @@ public partial class RotateView : UserControl
                                                         // "-" and the angle badge shows "0°", matching the
                                                         // unrotated fallback used by the preview transform.
                                                         Label = "Page",
-                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.PageNumber") { TargetNullValue = "-" }
+                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.OriginalNumber") { TargetNullValue = "-" }
                                                     },
                                                     new StatBadge
                                                     {
                                                         Label = "Angle",
-                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.AngleLabel") { TargetNullValue = "0°" }
+                                                        [!StatBadge.ValueProperty] = new Binding("SelectedPage.RotationText") { TargetNullValue = "0°" }
                                                     }
                                                 }
                                             }
@@ -669,14 +624,14 @@ public partial class RotateView : UserControl
                                 Text = "Queue the page rotations you need, then save the updated PDF.",
                                 Classes = { "subtle-text" },
                                 TextWrapping = TextWrapping.Wrap,
-                                [!Visual.IsVisibleProperty] = new Binding("ShowRotateAction")
+                                [!Visual.IsVisibleProperty] = new Binding("IsIdleState")
                             },
                             new Border
                             {
                                 Classes = { "soft-card" },
                                 Padding = new Thickness(12),
                                 CornerRadius = new CornerRadius(14),
-                                [!Visual.IsVisibleProperty] = new Binding("IsProcessing"),
+                                [!Visual.IsVisibleProperty] = new Binding("IsProcessingState"),
                                 Child = new StackPanel
                                 {
                                     Spacing = 10,
@@ -692,13 +647,13 @@ public partial class RotateView : UserControl
                                                     // StatusTitle and StatusDetail are also bound by the
                                                     // failure panel. Which meaning they carry depends on
                                                     // which state flag is currently showing its panel.
-                                                    [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                                                    [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                                     Classes = { "body-text" },
                                                     FontWeight = FontWeight.SemiBold
                                                 },
                                                 new TextBlock
                                                 {
-                                                    [!TextBlock.TextProperty] = new Binding("StatusDetail"),
+                                                    [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                                     Classes = { "subtle-text" }
                                                 }
                                             }
@@ -712,7 +667,7 @@ public partial class RotateView : UserControl
                                 Classes = { "soft-card" },
                                 Padding = new Thickness(12),
                                 CornerRadius = new CornerRadius(14),
-                                [!Visual.IsVisibleProperty] = new Binding("IsCompleted"),
+                                [!Visual.IsVisibleProperty] = new Binding("IsSuccessState"),
                                 Child = new StackPanel
                                 {
                                     Spacing = 10,
@@ -725,16 +680,17 @@ public partial class RotateView : UserControl
                                             {
                                                 new TextBlock
                                                 {
-                                                    // A fixed success heading; only the path below it
-                                                    // comes from the view model.
-                                                    Text = "✓ Rotation complete",
+                                                    // The result text the view model wrote, with the
+                                                    // free-plan note when there is one.
+                                                    [!TextBlock.TextProperty] = new Binding("Operation.ResultSummary"),
+                                                    TextWrapping = TextWrapping.Wrap,
                                                     Classes = { "body-text" },
                                                     FontWeight = FontWeight.SemiBold
                                                 },
                                                 new TextBlock { Text = "Saved to:", Classes = { "field-label" } },
                                                 new TextBlock
                                                 {
-                                                    [!TextBlock.TextProperty] = new Binding("OutputPath"),
+                                                    [!TextBlock.TextProperty] = new Binding("CompletedOutputPath"),
                                                     Classes = { "subtle-text" },
                                                     TextWrapping = TextWrapping.Wrap
                                                 }
@@ -752,7 +708,7 @@ public partial class RotateView : UserControl
                                                 new Button
                                                 {
                                                     Classes = { "primary" },
-                                                    [!Button.CommandProperty] = new Binding("ResetCommand"),
+                                                    [!Button.CommandProperty] = new Binding("ResetRotationStateCommand"),
                                                     Content = "Rotate Again"
                                                 }
                                             }
@@ -765,7 +721,7 @@ public partial class RotateView : UserControl
                                 Classes = { "soft-card" },
                                 Padding = new Thickness(12),
                                 CornerRadius = new CornerRadius(14),
-                                [!Visual.IsVisibleProperty] = new Binding("IsFailed"),
+                                [!Visual.IsVisibleProperty] = new Binding("IsErrorState"),
                                 Child = new StackPanel
                                 {
                                     Spacing = 10,
@@ -778,14 +734,14 @@ public partial class RotateView : UserControl
                                             {
                                                 new TextBlock
                                                 {
-                                                    [!TextBlock.TextProperty] = new Binding("StatusTitle"),
+                                                    [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                                     Classes = { "body-text" },
                                                     FontWeight = FontWeight.SemiBold
                                                 },
                                                 new TextBlock { Text = "Reason:", Classes = { "field-label" } },
                                                 new TextBlock
                                                 {
-                                                    [!TextBlock.TextProperty] = new Binding("StatusDetail"),
+                                                    [!TextBlock.TextProperty] = new Binding("WorkflowMessage"),
                                                     Classes = { "subtle-text" },
                                                     TextWrapping = TextWrapping.Wrap
                                                 }
@@ -804,13 +760,13 @@ public partial class RotateView : UserControl
                                                     // ChooseLocationCommand, offered next to it as
                                                     // another way out of a failed save.
                                                     Classes = { "primary" },
-                                                    [!Button.CommandProperty] = new Binding("RetryCommand"),
+                                                    [!Button.CommandProperty] = new Binding("RetryRotateCommand"),
                                                     Content = "Retry"
                                                 },
                                                 new Button
                                                 {
                                                     Classes = { "secondary" },
-                                                    [!Button.CommandProperty] = new Binding("ChooseLocationCommand"),
+                                                    [!Button.CommandProperty] = new Binding("ChooseOutputLocationCommand"),
                                                     Content = "Choose Location"
                                                 }
                                             }
@@ -821,11 +777,11 @@ public partial class RotateView : UserControl
                             new Button
                             {
                                 Classes = { "primary" },
-                                [!Button.CommandProperty] = new Binding("RotateCommand"),
+                                [!Button.CommandProperty] = new Binding("ExecuteRotateCommand"),
                                 Content = "Rotate PDF",
                                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                                [!Visual.IsVisibleProperty] = new Binding("ShowRotateAction"),
-                                [!InputElement.IsEnabledProperty] = new Binding("CanRotate")
+                                [!Visual.IsVisibleProperty] = new Binding("IsIdleState"),
+                                [!InputElement.IsEnabledProperty] = new Binding("CanRotatePages")
                             }
                         }
                     }

@@ -16,16 +16,11 @@ namespace BeldeRia.Avalonia.Views;
 
 public partial class RotateView : UserControl
 {
-    public RotateView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Each call needs a scope where PageCard, PageBadge and AngleBadge are not already registered
     /// to other elements, because registering a taken name throws.
     /// </summary>
-    private Control BuildPageCard(object? page, INameScope nameScope)
+    private Control CreatePageItemView(object? page, INameScope nameScope)
     {
         var pageCard = new Border
         {
@@ -99,7 +94,7 @@ public partial class RotateView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         pageNumberText.Classes.Add("badge-text");
-        pageNumberText.Bind(TextBlock.TextProperty, new Binding("PageNumber"));
+        pageNumberText.Bind(TextBlock.TextProperty, new Binding("OriginalNumber"));
         pageBadge.Child = pageNumberText;
 
         var textColumn = new StackPanel
@@ -119,7 +114,7 @@ public partial class RotateView : UserControl
             TextWrapping = TextWrapping.Wrap,
             VerticalAlignment = VerticalAlignment.Center
         };
-        titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
+        titleText.Bind(TextBlock.TextProperty, new Binding("Label"));
         titleText.Classes.Add("body-text");
         textColumn.Children.Add(titleText);
 
@@ -128,7 +123,7 @@ public partial class RotateView : UserControl
             FontSize = 12,
             TextWrapping = TextWrapping.Wrap
         };
-        subtitleText.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+        subtitleText.Bind(TextBlock.TextProperty, new Binding("OriginalPageSummary"));
         subtitleText.Classes.Add("subtle-text");
         textColumn.Children.Add(subtitleText);
 
@@ -160,7 +155,7 @@ public partial class RotateView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         angleText.Classes.Add("badge-text");
-        angleText.Bind(TextBlock.TextProperty, new Binding("AngleText"));
+        angleText.Bind(TextBlock.TextProperty, new Binding("RotationText"));
         angleBadge.Child = angleText;
 
         var rotateButton = new Button

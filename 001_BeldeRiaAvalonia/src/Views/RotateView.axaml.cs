@@ -14,13 +14,15 @@ public partial class RotateView : UserControl
 {
     public RotateView()
     {
-        InitializeComponent();
+        BuildLayout();
 
-        // The callback reads ResponsiveTwoPaneGrid, which InitializeComponent sets, so this call
+        // The callback reads ResponsiveTwoPaneGrid, which BuildLayout registers, so this call
         // must follow it.
         ResponsiveViewModeHelper.Attach(this,
             width => ResponsiveViewModeHelper.ApplyTwoPane(ResponsiveTwoPaneGrid, width));
     }
+
+    private Grid ResponsiveTwoPaneGrid => this.FindControl<Grid>("ResponsiveTwoPaneGrid");
 
     private void OpenOutputFolder_Click(object sender, RoutedEventArgs e)
     {
