@@ -127,6 +127,12 @@ public partial class ReorderView : UserControl
             if (_draggedContainer != null)
             {
                 _dragAnchorOffset = e.GetPosition(_draggedContainer);
+                // A press anywhere in a row, its arrow buttons included, selects that row's page,
+                // so the arrows move the page they sit on.
+                if (DataContext is ReorderViewModel pressedVm)
+                {
+                    pressedVm.SelectedPage = _draggedData;
+                }
             }
             _isPressed = true;
         }

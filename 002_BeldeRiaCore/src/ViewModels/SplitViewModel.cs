@@ -28,6 +28,7 @@ public partial class SplitViewModel : ViewModelBase
     private string _lastResolvedOutputDir = string.Empty;
 
     [ObservableProperty] private string _inputPath = string.Empty;
+    [NotifyPropertyChangedFor(nameof(EstimatedOutputSummary))]
     [ObservableProperty] private PdfFileInfo? _selectedFile;
     /// <summary>
     /// Toggling IsBusy makes the view re-read CanEditInputs and the split commands re-query
