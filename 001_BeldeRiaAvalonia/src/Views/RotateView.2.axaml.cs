@@ -434,14 +434,17 @@ public partial class RotateView : UserControl
                     {
                         // A LayoutTransformControl rotates during layout, not only at render time,
                         // so a 90 or 270 degree page is measured with its width and height swapped
-                        // and still fits the card. The angle comes from SelectedPage.Angle. The
+                        // and still fits the card. The angle comes from SelectedPage.RotationAngle. The
                         // string "0" is used as fallback and null value, so an unselected page
                         // previews unrotated. For example, Angle 90 turns the image a quarter turn
                         // clockwise.
                         LayoutTransform = new RotateTransform
                         {
-                            [!RotateTransform.AngleProperty] = new Binding("SelectedPage.RotationAngle")
+                            // A transform has no data context of its own, so the path starts at
+                            // this view.
+                            [!RotateTransform.AngleProperty] = new Binding("DataContext.SelectedPage.RotationAngle")
                             {
+                                Source = this,
                                 FallbackValue = "0",
                                 TargetNullValue = "0"
                             }
