@@ -11,7 +11,6 @@ using BeldeRia.Core.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using Xunit;
 
 namespace BeldeRia.Tests;
 
