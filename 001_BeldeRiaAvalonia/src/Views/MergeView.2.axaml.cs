@@ -1,6 +1,6 @@
 /*
  * Builds merge-queue entries whose move-up, move-down and remove commands are all bound to the
- * view model held by the element named RootMergeView.
+ * view model held by the enclosing MergeView.
  */
 using System.Linq;
 using Avalonia;
@@ -9,8 +9,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using BeldeRia.Avalonia.Controls;
-using BeldeRia.Avalonia.Messages;
-using BeldeRia.Core;
 
 namespace BeldeRia.Avalonia.Views;
 
@@ -20,14 +18,14 @@ public partial class MergeView : UserControl
     private static FileQueueItem CreateFileQueueItem()
     {
         var item = new FileQueueItem();
-        // All three bindings read through RootMergeView's DataContext, so every entry resolves the
-        // same commands and picks up new ones if that DataContext is replaced.
+        // All three bindings read through the enclosing MergeView's DataContext, so every entry
+        // resolves the same commands and picks up new ones if that DataContext is replaced.
         item.Bind(FileQueueItem.MoveUpCommandProperty,
-            new Binding("DataContext.MoveUpCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileUpCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         item.Bind(FileQueueItem.MoveDownCommandProperty,
-            new Binding("DataContext.MoveDownCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.MoveFileDownCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         item.Bind(FileQueueItem.RemoveCommandProperty,
-            new Binding("DataContext.RemoveCommand") { ElementName = "RootMergeView" });
+            new Binding("DataContext.RemoveFileCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MergeView) } });
         return item;
     }
 }
