@@ -17,7 +17,7 @@ public class ConvertToolsTests
     private static string MakePdfWithPictures(string path, int pageCount, int picturesPerPage)
     {
         using var document = new PdfDocument();
-        var font = new XFont("DejaVu Sans", 20);
+        var font = TestHost.Font(20);
         for (var i = 0; i < pageCount; i++)
         {
             var page = document.AddPage();

@@ -93,7 +93,7 @@ public class ImageToolsTests
                 var document = new PdfDocument();
                 using (var graphics = XGraphics.FromPdfPage(document.AddPage()))
                 {
-                    graphics.DrawString("Selectable text already on the page", new XFont("DejaVu Sans", 20), XBrushes.Black, 40, 80);
+                    graphics.DrawString("Selectable text already on the page", TestHost.Font(20), XBrushes.Black, 40, 80);
                 }
 
                 document.Save(input);

@@ -72,10 +72,8 @@ public static class TestHost
     /// <summary>Writes a PDF with one page per size (in points), each showing "Page n".</summary>
     public static string MakePdf(string path, params (double Width, double Height)[] pageSizes)
     {
-        // A stand-in font first: it installs the font resolver PDFsharp needs on Linux.
-        _ = new Syncfusion.Pdf.Graphics.PdfStandardFont(Syncfusion.Pdf.Graphics.PdfFontFamily.Helvetica, 24);
         using var document = new PdfDocument();
-        var font = new XFont("Helvetica", 24);
+        var font = Font(24);
         for (var i = 0; i < pageSizes.Length; i++)
         {
             var page = document.AddPage();
@@ -87,6 +85,13 @@ public static class TestHost
 
         document.Save(path);
         return path;
+    }
+
+    /// <summary>A font for drawing test PDFs, made once the stand-in's font resolver that PDFsharp needs on Linux is installed.</summary>
+    public static XFont Font(double size)
+    {
+        _ = new Syncfusion.Pdf.Graphics.PdfStandardFont(Syncfusion.Pdf.Graphics.PdfFontFamily.Helvetica, (float)size);
+        return new XFont("Helvetica", size);
     }
 
     public static string MakePdf(string path, int pageCount)
