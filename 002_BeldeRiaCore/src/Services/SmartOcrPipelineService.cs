@@ -1295,7 +1295,7 @@ public sealed class SmartOcrPipelineService
             return defaultMessage;
         }
 
-        return $"File {context.FileIndex} of {context.TotalFiles} • {defaultMessage}";
+        return string.Format(TL("File {0} of {1} • {2}"), context.FileIndex, context.TotalFiles, TL(defaultMessage));
     }
 
     private static string FormatFileOnlyMessage(ProgressContext context, string defaultMessage)
