@@ -7,6 +7,7 @@ using Avalonia.VisualTree;
 using BeldeRia.Avalonia.Controls;
 using BeldeRia.Avalonia.Views;
 using BeldeRia.Core.Abstractions;
+using BeldeRia.Core.Services;
 using BeldeRia.Core.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using PdfSharp.Pdf;
@@ -122,6 +123,44 @@ public class PageToolsTests
 
         Assert.True(viewModel.IsSuccessState);
         Assert.Equal([210, 240, 260], Widths(output));
+    }
+
+    [AvaloniaTheory]
+    [InlineData("-2, 5-", new[] { 230, 240 })]
+    [InlineData("4-3, 9, x", new[] { 210, 220, 250, 260 })]
+    [InlineData(" ", new[] { 210, 220, 230, 240, 250, 260 })]
+    public void Page_patterns_take_numbers_ranges_and_open_ends_and_drop_the_rest(string pattern, int[] remaining)
+    {
+        var folder = TestHost.NewFolder();
+        var output = Path.Combine(folder, "out.pdf");
+
+        TestHost.Services.GetRequiredService<PdfService>().RemovePages(Source(folder, "doc.pdf", 210, 220, 230, 240, 250, 260), output, pattern);
+
+        Assert.Equal(remaining, Widths(output));
+    }
+
+    [AvaloniaFact]
+    public void Removing_every_page_is_refused_and_writes_nothing()
+    {
+        var folder = TestHost.NewFolder();
+        var output = Path.Combine(folder, "out.pdf");
+
+        var error = Assert.Throws<InvalidOperationException>(() => TestHost.Services.GetRequiredService<PdfService>().RemovePages(Source(folder, "doc.pdf", 210, 220), output, "1-"));
+
+        Assert.Equal("Cannot remove all pages from the PDF. At least one page must remain.", error.Message);
+        Assert.False(File.Exists(output));
+    }
+
+    [AvaloniaFact]
+    public void Free_plan_output_carries_the_branding()
+    {
+        var folder = TestHost.NewFolder();
+        var output = Path.Combine(folder, "out.pdf");
+
+        TestHost.Services.GetRequiredService<PdfService>().MergePdfs([Source(folder, "a.pdf", 300), Source(folder, "b.pdf", 400)], output);
+
+        var text = DocumentToolsTests.Tool("pdftotext", output, "-").Output;
+        Assert.Equal(2, text.Split("Generated with BeldeRia Free Version").Length - 1);
     }
 
     [AvaloniaFact]
