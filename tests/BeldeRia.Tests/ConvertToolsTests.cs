@@ -102,4 +102,17 @@ public class ConvertToolsTests
         Assert.Equal(exitCode, code);
         Assert.Equal(message.Replace("{dir}", folder), output.Trim());
     }
+
+    [Fact]
+    public void Worker_takes_paths_relative_to_its_working_directory_and_makes_a_new_output_folder()
+    {
+        var folder = TestHost.NewFolder();
+        TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 2);
+        var startInfo = new System.Diagnostics.ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "BeldeRia"), ["--worker-mode", "--mode", "pdftoimages", "--input", "in.pdf", "--output", "outdir"]) { WorkingDirectory = folder };
+        using var process = System.Diagnostics.Process.Start(startInfo)!;
+        process.WaitForExit();
+
+        Assert.Equal(0, process.ExitCode);
+        Assert.Equal(["in_page1.png", "in_page2.png"], Directory.GetFiles(Path.Combine(folder, "outdir")).Select(Path.GetFileName).Order());
+    }
 }

@@ -32,6 +32,9 @@ public static class WorkerEntryPoint
             return Fail(1, TL("Worker: missing required arguments (--mode, --output, and either --input or --input-manifest)"));
         }
 
+        // Paths as a shell user gives them: relative to the working directory.
+        output = Path.GetFullPath(output!);
+
         List<string> inputs;
         if (!string.IsNullOrWhiteSpace(input))
         {
@@ -40,7 +43,7 @@ public static class WorkerEntryPoint
                 return Fail(2, TL("Worker: input file not found:") + " " + input);
             }
 
-            inputs = [input];
+            inputs = [Path.GetFullPath(input)];
         }
         else
         {
@@ -49,11 +52,16 @@ public static class WorkerEntryPoint
                 return Fail(2, TL("Worker: input manifest not found:") + " " + manifest);
             }
 
-            inputs = File.ReadAllLines(manifest!).Where(line => !string.IsNullOrWhiteSpace(line)).ToList();
+            inputs = File.ReadAllLines(manifest!).Where(line => !string.IsNullOrWhiteSpace(line)).Select(Path.GetFullPath).ToList();
         }
 
         try
         {
+            if (mode is "extractimages" or "pdftoimages")
+            {
+                Directory.CreateDirectory(output);
+            }
+
             var pdfService = new PdfService();
             switch (mode)
             {
