@@ -66,4 +66,20 @@ public class ShellTests
         shell.ToggleThemeCommand.Execute(null);
         Assert.Equal(theme, preferences.Theme);
     }
+
+    [Fact]
+    public void App_data_lands_under_the_user_data_folder_even_before_that_folder_exists()
+    {
+        var dataHome = Path.Combine(TestHost.NewFolder(), "share");
+        var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        try
+        {
+            Assert.Equal(Path.Combine(dataHome, "JalnorelCorp", "BeldeRia"), AppStoragePaths.AppDataDirectory);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
+        }
+    }
 }

@@ -121,7 +121,17 @@ public class FilePickerService : IFilePickerService
             AllowMultiple = false
         };
 
-        var folders = await sp.OpenFolderPickerAsync(options);
+        IReadOnlyList<IStorageFolder> folders;
+        try
+        {
+            folders = await sp.OpenFolderPickerAsync(options);
+        }
+        catch (ArgumentException)
+        {
+            // A typed folder that doesn't exist can't become a storage folder: no path, as on cancel.
+            return null;
+        }
+
         // Null when the dialog is cancelled or nothing is chosen.
         return folders.FirstOrDefault()?.Path.LocalPath;
     }
@@ -151,6 +161,7 @@ public class FilePickerService : IFilePickerService
             Title = title,
             SuggestedFileName = suggestedFileName,
             DefaultExtension = "pdf",
+            ShowOverwritePrompt = true,
             SuggestedStartLocation = startLocation,
             FileTypeChoices = new[]
             {
@@ -192,6 +203,7 @@ public class FilePickerService : IFilePickerService
             Title = title,
             SuggestedFileName = suggestedFileName,
             DefaultExtension = "docx",
+            ShowOverwritePrompt = true,
             SuggestedStartLocation = startLocation,
             FileTypeChoices = new[]
             {

@@ -28,7 +28,7 @@ public static class AppStoragePaths
             EnsureMigrated();
 
             var path = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                 CompanyFolderName,
                 ProductFolderName);
             Directory.CreateDirectory(path);
@@ -37,7 +37,7 @@ public static class AppStoragePaths
     }
 
     public static string LegacyAppDataDirectory =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), LegacyAppDataFolderName);
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), LegacyAppDataFolderName);
 
     public static string TempRootDirectory
     {
@@ -86,7 +86,7 @@ public static class AppStoragePaths
             // The new root is built directly here instead of through AppDataDirectory. That
             // property calls back into this method and would re-enter it before the flag is set.
             var newRoot = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                 CompanyFolderName,
                 ProductFolderName);
             Directory.CreateDirectory(newRoot);
