@@ -50,13 +50,14 @@ public class ImageToolsTests
     }
 
     [AvaloniaFact]
-    public async Task Searchable_pdf_from_a_scanned_pdf_and_an_image_runs_in_the_worker_and_its_text_reads_back()
+    public async Task Searchable_pdf_from_a_scanned_pdf_a_png_and_a_jpeg_runs_in_the_worker_and_its_text_reads_back()
     {
         var folder = TestHost.NewFolder();
         var scan = MakeScannedPdf(Path.Combine(folder, "scan.pdf"), "Scanned letter from the archive");
         var image = MakeImage(Path.Combine(folder, "note.png"), 1240, 500, "Quarterly invoice number 4711");
+        var photo = MakeImage(Path.Combine(folder, "receipt.jpg"), 1240, 500, "Receipt total 410 dollars");
         var output = Path.Combine(folder, "searchable.pdf");
-        var vm = TestHost.Create<ImageOcrViewModel>(new AnsweringPicker(new List<string> { scan, image }, output));
+        var vm = TestHost.Create<ImageOcrViewModel>(new AnsweringPicker(new List<string> { scan, image, photo }, output));
         var titles = new List<string>();
         vm.PropertyChanged += (_, e) =>
         {
@@ -74,9 +75,10 @@ public class ImageToolsTests
         Assert.Contains("Cleaning pages", titles);
         Assert.Contains("Running OCR", titles);
         var text = ReadText(output);
-        Assert.Equal(2, text.Count);
+        Assert.Equal(3, text.Count);
         Assert.Contains("archive", text[0]);
         Assert.Contains("invoice", text[1]);
+        Assert.Contains("Receipt", text[2]);
     }
 
     [AvaloniaTheory]

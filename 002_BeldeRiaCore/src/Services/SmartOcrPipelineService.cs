@@ -592,7 +592,7 @@ public sealed class SmartOcrPipelineService
     /// Colour or photo pages, and every page under PreserveQuality, keep their colour with a light
     /// bilateral filter. Other pages become denoised grey. Black-and-white text under
     /// AggressiveCompression is then binarised and lightly sharpened; everything else is
-    /// histogram-equalised, and sharpened too when it is text.
+    /// contrast-limited histogram-equalised, and sharpened too when it is text.
     /// </summary>
     private void PreprocessImage(string sourcePath, string destinationPath, PageAnalysis pageAnalysis, OcrStrategy strategy)
     {
@@ -637,7 +637,10 @@ public sealed class SmartOcrPipelineService
         }
 
         using var equalized = new Mat();
-        Cv2.EqualizeHist(denoised, equalized);
+        // Equalised per tile with a clip limit: a plain EqualizeHist on a mostly white page blackens
+        // every pixel just below white, such as the ringing JPEG leaves beside glyphs.
+        using var clahe = Cv2.CreateCLAHE(2.0, new OpenCvSharp.Size(8, 8));
+        clahe.Apply(denoised, equalized);
 
         if (pageAnalysis.IsMostlyText)
         {
