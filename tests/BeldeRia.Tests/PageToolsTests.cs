@@ -125,6 +125,29 @@ public class PageToolsTests
         Assert.Equal([210, 240, 260], Widths(output));
     }
 
+    [AvaloniaFact]
+    public async Task Remove_pages_keeps_its_document_on_screen_when_every_page_is_marked()
+    {
+        var viewModel = TestHost.Create<RemovePagesViewModel>();
+        await viewModel.SelectFile(Source(TestHost.NewFolder(), "doc.pdf", 210, 220));
+        var view = new RemovePagesView();
+        var window = new Window { Content = view, DataContext = viewModel, Width = 1400, Height = 900 };
+        window.Show();
+        foreach (var page in viewModel.Pages.ToList())
+        {
+            viewModel.RemovePage(page);
+        }
+
+        Dispatcher.UIThread.RunJobs();
+        var shown = view.GetVisualDescendants().OfType<TextBlock>().Where(text => text.IsEffectivelyVisible).Select(text => text.Text).ToList();
+        Assert.DoesNotContain("No PDF loaded", shown);
+        Assert.Contains("Restore All", shown);
+        Assert.False(viewModel.CanRemovePages);
+        viewModel.RestoreAllPages();
+        Assert.Equal(2, viewModel.Pages.Count);
+        window.Close();
+    }
+
     [AvaloniaTheory]
     [InlineData("-2, 5-", new[] { 230, 240 })]
     [InlineData("4-3, 9, x", new[] { 210, 220, 250, 260 })]

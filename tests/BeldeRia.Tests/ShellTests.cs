@@ -1,6 +1,8 @@
 // The program's start, the shell's navigation, and its language and theme toggles.
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using BeldeRia.Avalonia.Views;
 using BeldeRia.Core.Abstractions;
 using BeldeRia.Core.Navigation;
@@ -65,6 +67,34 @@ public class ShellTests
         Assert.Contains($"\"Theme\": {(int)preferences.Theme}", File.ReadAllText(AppStoragePaths.GetAppDataFilePath("settings.json")));
         shell.ToggleThemeCommand.Execute(null);
         Assert.Equal(theme, preferences.Theme);
+    }
+
+    [AvaloniaFact]
+    public void A_language_switch_relabels_the_buttons_of_a_page_opened_in_the_other_language()
+    {
+        var shell = TestHost.Services.GetRequiredService<ShellViewModel>();
+        var preferences = TestHost.Services.GetRequiredService<AppPreferencesService>();
+        var (window, host) = OpenMainWindow();
+        try
+        {
+            if (preferences.Language != AppLanguage.Indonesian)
+            {
+                shell.ToggleLanguageCommand.Execute(null);
+            }
+
+            TestHost.Services.GetRequiredService<INavigationService>().Navigate(AppSection.Merge);
+            Dispatcher.UIThread.RunJobs();
+            shell.ToggleLanguageCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+
+            var labels = ((Control)host.Content!).GetVisualDescendants().OfType<Button>().Select(button => button.Presenter?.Child).OfType<TextBlock>().Select(text => text.Text).ToList();
+            Assert.Contains("Add PDFs", labels);
+            Assert.DoesNotContain("Tambah PDF", labels);
+        }
+        finally
+        {
+            window.Close();
+        }
     }
 
     [Fact]

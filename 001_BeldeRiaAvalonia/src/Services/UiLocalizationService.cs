@@ -60,7 +60,9 @@ public static class UiLocalizationService
         // properties besides its tooltip.
         switch (control)
         {
-            case TextBlock textBlock:
+            // A TextBlock that a ContentPresenter made for a string Content shows that Content,
+            // which its control's own case translates; it is left to follow it.
+            case TextBlock textBlock when textBlock.Parent is not ContentControl { Content: string }:
                 LocalizeGetterSetter(
                     textBlock,
                     TextBlock.TextProperty,

@@ -272,14 +272,14 @@ public partial class RemovePagesView : UserControl
         // than growing sideways.
         ScrollViewer.SetHorizontalScrollBarVisibility(pagesListBox, ScrollBarVisibility.Disabled);
 
-        // The empty state uses the "!HasPages" negation binding, so it shows exactly while the
+        // The empty state uses the "!HasDocument" negation binding, so it shows exactly while the
         // side panel and the document-only rows are hidden. It shares a grid cell with the list
         // box. Because it is the later child it draws on top, and the -36 top margin lifts it
         // above the cell's vertical centre.
         var emptyState = new Border
         {
             Name = "ResponsiveEmptyState",
-            [!Visual.IsVisibleProperty] = new Binding("!HasPages"),
+            [!Visual.IsVisibleProperty] = new Binding("!HasDocument"),
             Classes = { "merge-empty-state" },
             Padding = new Thickness(28),
             MaxWidth = 420,
@@ -448,7 +448,7 @@ public partial class RemovePagesView : UserControl
                                 Orientation = Orientation.Horizontal,
                                 ItemSpacing = 10,
                                 LineSpacing = 10,
-                                [!Visual.IsVisibleProperty] = new Binding("HasPages"),
+                                [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
                                 Children =
                                 {
                                     new StatBadge
@@ -469,7 +469,7 @@ public partial class RemovePagesView : UserControl
                         Classes = { "soft-card" },
                         Padding = new Thickness(12, 10, 12, 10),
                         CornerRadius = new CornerRadius(14),
-                        [!Visual.IsVisibleProperty] = new Binding("HasPages"),
+                        [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
                         Child = new TextBlock
                         {
                             Text = "Remove pages directly from the queue. The right side will reflect the active page and removal count.",
@@ -491,7 +491,7 @@ public partial class RemovePagesView : UserControl
                         [Grid.RowProperty] = 3,
                         [!TextBlock.TextProperty] = new Binding("InputPath"),
                         Classes = { "field-label" },
-                        [!Visual.IsVisibleProperty] = new Binding("HasPages"),
+                        [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
                     },
                 },
             },
@@ -566,7 +566,7 @@ public partial class RemovePagesView : UserControl
             MinHeight = 0,
             RowDefinitions = new RowDefinitions("*,Auto"),
             RowSpacing = 12,
-            [!Visual.IsVisibleProperty] = new Binding("HasPages"),
+            [!Visual.IsVisibleProperty] = new Binding("HasDocument"),
             Children =
             {
                 new ScrollViewer

@@ -49,7 +49,7 @@ public partial class RemovePagesViewModel : ViewModelBase
     private string _suggestedOutputDirectory = string.Empty;
     public ObservableCollection<PageItem> Pages { get; } = new();
 
-    [ObservableProperty] private PdfFileInfo _selectedFile;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(HasDocument))] private PdfFileInfo _selectedFile;
     [ObservableProperty] private string _inputPath = string.Empty;
     [ObservableProperty] [NotifyCanExecuteChangedFor(nameof(ExecuteRemoveCommand))] [NotifyCanExecuteChangedFor(nameof(RetryRemoveCommand))] [NotifyCanExecuteChangedFor(nameof(ChooseOutputLocationCommand))] [NotifyPropertyChangedFor(nameof(CanEditInputs))] private bool _isBusy;
     [ObservableProperty] private string _completedOutputPath = string.Empty;
@@ -124,6 +124,7 @@ public partial class RemovePagesViewModel : ViewModelBase
     public int RemainingPageCount => Pages.Count;
     public int RemovedPageCount => _removedPages.Count;
     public bool HasPages => Pages.Count > 0;
+    public bool HasDocument => SelectedFile is not null;
     public bool CanEditInputs => !IsBusy;
     public bool IsIdleState => WorkflowState == RemovePagesWorkflowState.Idle;
     public bool IsProcessingState => WorkflowState == RemovePagesWorkflowState.Processing;

@@ -55,6 +55,8 @@ public partial class ShellViewModel : ViewModelBase
     [ObservableProperty]
     private string _themeGlyph = "\uE708";
     [ObservableProperty]
+    private string _languageToggleIcon = "\uE774";
+    [ObservableProperty]
     private string _themeLabel = "Dark";
     [ObservableProperty]
     private string _languageLabel = "ID";
