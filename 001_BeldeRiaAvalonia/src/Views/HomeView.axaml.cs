@@ -67,7 +67,7 @@ public partial class HomeView : UserControl
     /// </summary>
     private void ApplyCompactLayout()
     {
-        PageScrollViewer.Padding = new Thickness(22, 18, 22, 40);
+        ContentStack.Margin = new Thickness(22, 18, 22, 40);
         ContentStack.Spacing = 18;
 
         HeroCard.MinHeight = 188;
@@ -112,7 +112,7 @@ public partial class HomeView : UserControl
     /// </summary>
     private void ApplyStandardLayout()
     {
-        PageScrollViewer.Padding = new Thickness(24, 22, 24, 36);
+        ContentStack.Margin = new Thickness(24, 22, 24, 36);
         ContentStack.Spacing = 22;
 
         HeroCard.MinHeight = 224;
@@ -152,7 +152,7 @@ public partial class HomeView : UserControl
     /// </summary>
     private void ApplyWideLayout()
     {
-        PageScrollViewer.Padding = new Thickness(28, 24, 28, 36);
+        ContentStack.Margin = new Thickness(28, 24, 28, 36);
         ContentStack.Spacing = 24;
 
         HeroCard.MinHeight = 252;
