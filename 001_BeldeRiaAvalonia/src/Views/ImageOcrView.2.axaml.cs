@@ -57,8 +57,8 @@ public partial class ImageOcrView : UserControl
   private int DragFromIndex = -1;
   private int DragOverIndex = -1;
   /// <summary>
-  /// Widths are in device-independent pixels; for example, 800 is compact and 1000 uses the
-  /// two-column layout.
+  /// Widths are in device-independent pixels; for example, 800 is compact and 1000 is not. Only the
+  /// empty state and preview card change here; the columns follow ResponsiveViewModeHelper.
   /// </summary>
   private const double CompactLayoutBreakpoint = 880d;
   private bool IsCompactLayout;
@@ -73,37 +73,12 @@ public partial class ImageOcrView : UserControl
 
   private void UpdateResponsiveLayout()
   {
-    // Comparing with the cached flag means the grid is rebuilt only when the width crosses the
+    // Comparing with the cached flag means the sizes are reset only when the width crosses the
     // breakpoint, not on every resize.
     bool compact = Bounds.Width < CompactLayoutBreakpoint;
     if (IsCompactLayout == compact)
       return;
     IsCompactLayout = compact;
-    if(ResponsiveTwoPaneGrid != null)
-    {
-      if(compact)
-      {
-        // In compact mode the first column sizes to its content, the second takes the rest, and
-        // the column gap is removed.
-        ResponsiveTwoPaneGrid.ColumnDefinitions =
-        [
-            new ColumnDefinition(GridLength.Auto),
-            new ColumnDefinition(GridLength.Star)
-        ];
-        ResponsiveTwoPaneGrid.RowSpacing = 18;
-        ResponsiveTwoPaneGrid.ColumnSpacing = 0;
-      }
-      else
-      {
-        ResponsiveTwoPaneGrid.ColumnDefinitions =
-        [
-            new ColumnDefinition(new GridLength(1.7, GridUnitType.Star)),
-            new ColumnDefinition(new GridLength(1.1, GridUnitType.Star))
-        ];
-        ResponsiveTwoPaneGrid.RowSpacing = 18;
-        ResponsiveTwoPaneGrid.ColumnSpacing = 18;
-      }
-    }
     if(ResponsiveEmptyState != null)
     {
       if(compact)
@@ -130,8 +105,7 @@ public partial class ImageOcrView : UserControl
         ResponsivePreviewCard.MinHeight = 0;
       }
     }
-    // Both the measure and the arrange passes are forced so the new column definitions and sizes
-    // apply at once.
+    // Both the measure and the arrange passes are forced so the new sizes apply at once.
     InvalidateMeasure();
     InvalidateArrange();
   }
