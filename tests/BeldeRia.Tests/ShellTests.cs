@@ -1,6 +1,12 @@
 // The program's start, the shell's navigation, and its language and theme toggles.
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using BeldeRia.Avalonia.Controls;
 using BeldeRia.Avalonia.Views;
 using BeldeRia.Core.Abstractions;
 using BeldeRia.Core.Navigation;
@@ -14,7 +20,7 @@ public class ShellTests
 {
     private static (MainWindow Window, ContentControl Host) OpenMainWindow()
     {
-        var window = new MainWindow { DataContext = TestHost.Services.GetRequiredService<ShellViewModel>() };
+        var window = new MainWindow { DataContext = TestHost.Services.GetRequiredService<ShellViewModel>(), Width = 1200, Height = 700 };
         window.Show();
         return (window, window.FindControl<ContentControl>("ContentHost")!);
     }
@@ -39,6 +45,47 @@ public class ShellTests
             }
 
             Assert.False(File.Exists(AppStoragePaths.GetAppDataFilePath("avalonia-crash.log")));
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task At_1200_by_700_every_page_scrolls_to_its_end_and_the_searchable_pdf_queue_buttons_are_uncovered()
+    {
+        var (window, host) = OpenMainWindow();
+        var navigation = TestHost.Services.GetRequiredService<INavigationService>();
+        try
+        {
+            foreach (var section in Enum.GetValues<AppSection>())
+            {
+                navigation.Navigate(section);
+                window.UpdateLayout();
+                // The scroll range must hold the whole content, margins included.
+                foreach (var presenter in ((Control)host.Content!).GetVisualDescendants().OfType<ScrollContentPresenter>())
+                {
+                    Assert.True(presenter.Child is null || presenter.Extent.Height >= presenter.Child.DesiredSize.Height, $"{section}: {presenter.Extent.Height} < {presenter.Child?.DesiredSize.Height}");
+                }
+            }
+
+            navigation.Navigate(AppSection.ImageOcr);
+            var vm = (ImageOcrViewModel)((Control)host.Content!).DataContext!;
+            var folder = TestHost.NewFolder();
+            foreach (var name in new[] { "a.pdf", "b.pdf", "c.pdf" })
+            {
+                await vm.AddImage(TestHost.MakePdf(Path.Combine(folder, name), 1));
+            }
+
+            window.UpdateLayout();
+            window.CaptureRenderedFrame();
+            var buttons = ((Control)host.Content!).GetVisualDescendants().OfType<ImageQueueItem>().First().GetVisualDescendants().OfType<Button>().ToList();
+            var centers = buttons.Select(button => button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window)!.Value).ToList();
+            Assert.All(buttons.Zip(centers), pair => Assert.Same(pair.First, (window.InputHitTest(pair.Second) as Visual)?.FindAncestorOfType<Button>(includeSelf: true)));
+            window.MouseDown(centers[^1], MouseButton.Left);
+            window.MouseUp(centers[^1], MouseButton.Left);
+            Assert.Equal(["b.pdf", "c.pdf"], vm.Files.Select(file => file.FileName));
         }
         finally
         {
