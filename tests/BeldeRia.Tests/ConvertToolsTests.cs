@@ -86,6 +86,11 @@ public class ConvertToolsTests
             using var image = Image.FromFile(file);
             Assert.Equal((ImageFormat.Png.Guid, 64, 48), (image.RawFormat.Guid, image.Width, image.Height));
         });
+
+        // A second PDF that can't be read (gone since it was picked) leaves nothing to extract, and the button shows it.
+        var extractButton = TestHost.ButtonStates(viewModel.ExecuteExtractCommand);
+        await viewModel.SelectFile(Path.Combine(output, "gone.pdf"));
+        Assert.False(extractButton.Last());
     }
 
     [Theory]

@@ -90,7 +90,9 @@ public class DocumentToolsTests
         Assert.Contains("Supplied password is user password", Tool("qpdf", "--show-encryption", "--password=s3cret", locked).Output);
         Assert.Contains("file encryption method: AESv3", Tool("qpdf", "--show-encryption", locked).Output);
 
+        // Another input leaves nothing to retry, so the first output can't be written over with it.
         await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        Assert.False(viewModel.RetrySecurityCommand.CanExecute(null));
         viewModel.SelectedMode = viewModel.Modes[1];
         viewModel.Password = "wrong";
         await viewModel.ExecuteSecurityCommand.ExecuteAsync(null);
@@ -147,6 +149,29 @@ public class DocumentToolsTests
             Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
             Assert.Equal("3", PdfInfo(output, "Pages"));
         }
+    }
+
+    [AvaloniaFact]
+    public void Optimize_opens_its_inputs_once_a_refresh_finds_ghostscript()
+    {
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "/nonexistent");
+        OptimizeViewModel viewModel;
+        try
+        {
+            viewModel = TestHost.Create<OptimizeViewModel>();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+
+        var raised = new List<string?>();
+        viewModel.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        Assert.False(viewModel.CanEditInputs);
+        viewModel.RefreshStatusCommand.Execute(null);
+        Assert.True(viewModel.CanEditInputs);
+        Assert.Contains(nameof(viewModel.CanEditInputs), raised);
     }
 
     [AvaloniaFact]

@@ -47,6 +47,13 @@ public class ImageToolsTests
         Assert.Equal(output, vm.CompletedOutputPath);
         // Each image is known by its longer side, which an EXIF rotation does not change: c, b, a.
         Assert.Equal([500, 400, 300], LongerImageSides(output));
+
+        // An image added after a removal still sorts after the earlier ones on Reset Order.
+        vm.RemoveImageCommand.Execute(vm.Files.Single(file => file.FilePath == images[0]));
+        await vm.AddImage(images[3]);
+        vm.MoveFile(2, 0);
+        vm.ResetOrderCommand.Execute(null);
+        Assert.Equal([images[1], images[2], images[3]], vm.Files.Select(file => file.FilePath));
     }
 
     [AvaloniaFact]

@@ -83,6 +83,7 @@ public class PageToolsTests
 
         await viewModel.SelectFile(Source(folder, "doc.pdf", 210, 220, 230));
         viewModel.MovePage(2, 0);
+        var chooseButton = TestHost.ButtonStates(viewModel.ChooseOutputLocationCommand);
         await viewModel.SaveReorder();
 
         int[] reordered = [230, 210, 220];
@@ -91,6 +92,7 @@ public class PageToolsTests
             case ExistingFileResolution.Overwrite:
                 Assert.Equal(reordered, Widths(output));
                 Assert.False(File.Exists(copy));
+                Assert.Equal([false, true], chooseButton);
                 break;
             case ExistingFileResolution.SaveAsCopy:
                 Assert.Equal([500], Widths(output));
@@ -113,10 +115,12 @@ public class PageToolsTests
         var viewModel = TestHost.Create<RemovePagesViewModel>(new AnsweringPicker(output));
 
         await viewModel.SelectFile(Source(folder, "doc.pdf", 210, 220, 230, 240, 250, 260));
-        // Pages 2, 3 and 5 become the pattern "2-3,5".
+        // Pages 2, 3 and 5 become the pattern "2-3,5"; a save location can be chosen from the first mark on.
+        var chooseButton = TestHost.ButtonStates(viewModel.ChooseOutputLocationCommand);
         foreach (var number in new[] { 5, 2, 3 })
         {
             viewModel.RemovePage(viewModel.Pages.Single(page => page.OriginalNumber == number));
+            Assert.True(chooseButton.Last());
         }
 
         await viewModel.ExecuteRemove();
@@ -204,8 +208,15 @@ public class PageToolsTests
 
         await viewModel.ExecuteRotate();
 
-        using var document = PdfReader.Open(output, PdfDocumentOpenMode.Import);
-        Assert.Equal([0, 90, 180, 270], document.Pages.Cast<PdfPage>().Select(page => page.Rotate));
+        using (var document = PdfReader.Open(output, PdfDocumentOpenMode.Import))
+        {
+            Assert.Equal([0, 90, 180, 270], document.Pages.Cast<PdfPage>().Select(page => page.Rotate));
+        }
+
+        // With every rotation reset there is nothing to retry.
+        var retryButton = TestHost.ButtonStates(viewModel.RetryRotateCommand);
+        viewModel.ResetRotationState();
+        Assert.False(retryButton.Last());
     }
 
     [AvaloniaFact]

@@ -54,6 +54,29 @@ public class ShellTests
     }
 
     [AvaloniaFact]
+    public void A_page_left_by_navigation_lets_its_view_model_go()
+    {
+        var (window, host) = OpenMainWindow();
+        var navigation = TestHost.Services.GetRequiredService<INavigationService>();
+        var left = Leave(navigation, host);
+        Dispatcher.UIThread.RunJobs();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        window.Close();
+        Assert.False(left.TryGetTarget(out _));
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference<object> Leave(INavigationService navigation, ContentControl host)
+    {
+        navigation.Navigate(AppSection.Merge);
+        var left = new WeakReference<object>(((Control)host.Content!).DataContext!);
+        navigation.Navigate(AppSection.Home);
+        return left;
+    }
+
+    [AvaloniaFact]
     public async Task At_1200_by_700_every_page_scrolls_to_its_end_and_the_searchable_pdf_queue_buttons_are_uncovered()
     {
         var (window, host) = OpenMainWindow();

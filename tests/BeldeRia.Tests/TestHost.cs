@@ -96,6 +96,14 @@ public static class TestHost
 
     public static string MakePdf(string path, int pageCount)
         => MakePdf(path, Enumerable.Repeat((595.0, 842.0), pageCount).ToArray());
+
+    /// <summary>What a button bound to the command shows: CanExecute as read at each CanExecuteChanged.</summary>
+    public static List<bool> ButtonStates(System.Windows.Input.ICommand command)
+    {
+        var shown = new List<bool>();
+        command.CanExecuteChanged += (_, _) => shown.Add(command.CanExecute(null));
+        return shown;
+    }
 }
 
 /// <summary>Answers each pick with the next queued answer (null or empty when none is left).</summary>

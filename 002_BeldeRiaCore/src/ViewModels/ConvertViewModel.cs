@@ -99,7 +99,7 @@ public partial class ConvertViewModel : ViewModelBase
     /// Checks the file system on every read, so its value can go stale until
     /// NotifyActionStateChanged raises it again.
     /// </summary>
-    public bool CanRetryLastConvert => !IsBusy && HasValidRetryLocation();
+    public bool CanRetryLastConvert => !IsBusy && SelectedFile is not null && HasValidRetryLocation();
     public string ModeSummary => IsWordMode
         ? TL("Export the PDF as a single .docx file.")
         : TL("Export every page as a PNG into one folder.");
@@ -180,6 +180,7 @@ public partial class ConvertViewModel : ViewModelBase
         catch (Exception ex)
         {
             SelectedFile = null;
+            NotifyActionStateChanged();
             var message = TL("We couldn't load that PDF:") + $" {ex.Message}";
             _notifications.Error(message, "Error");
             SetValidation(message);

@@ -143,6 +143,7 @@ public partial class ExtractImagesViewModel : ViewModelBase
         catch (Exception ex)
         {
             SelectedFile = null;
+            NotifyActionStateChanged();
             var message = TL("We couldn't load that PDF:") + " " + ex.Message;
             _notifications.Error(message, "Error");
             SetValidation(message);

@@ -246,8 +246,8 @@ public partial class ImageOcrViewModel : ViewModelBase
     [RelayCommand]
     private void ResetOrder()
     {
-        // AddedOrder is Count + 1 at add time, so values can tie after removals. OrderBy is
-        // stable, so tied files keep their current relative order.
+        // AddedOrder is one past the highest at add time, so values never tie. OrderBy is
+        // stable, so tied files would keep their current relative order.
         var ordered = Files.OrderBy(file => file.AddedOrder).ToList();
         // Places each file at its target slot in turn, so all slots before targetIndex are already
         // final. Example: AddedOrder [3,1,2] first moves index 1 to 0, giving [1,3,2], then index
@@ -524,10 +524,10 @@ public partial class ImageOcrViewModel : ViewModelBase
             return false;
         }
 
-        // AddedOrder records the position at add time and is the value ResetOrder sorts by.
+        // AddedOrder is one past the highest at add time and is the value ResetOrder sorts by.
         var fileInfo = new ImageFileInfo(path)
         {
-            AddedOrder = Files.Count + 1
+            AddedOrder = Files.Select(file => file.AddedOrder).DefaultIfEmpty().Max() + 1
         };
 
         Files.Add(fileInfo);

@@ -534,11 +534,11 @@ public partial class ImagesViewModel : ViewModelBase
             return false;
         }
 
-        // AddedOrder is the queue length at insertion plus one, which ResetOrder later uses to
+        // AddedOrder is one past the highest in the queue, which ResetOrder later uses to
         // restore the order in which items were added.
         var fileInfo = new ImageFileInfo(path!)
         {
-            AddedOrder = Files.Count + 1
+            AddedOrder = Files.Select(file => file.AddedOrder).DefaultIfEmpty().Max() + 1
         };
 
         Files.Add(fileInfo);

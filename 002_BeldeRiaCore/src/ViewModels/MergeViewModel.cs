@@ -326,7 +326,7 @@ public partial class MergeViewModel : ViewModelBase
         // before Files.Add.
         int pageCount = await Task.Run(() => _pdfService.GetPageCount(path));
 
-        // AddedOrder is the 1-based position at insertion time and is never updated here;
+        // AddedOrder is one past the highest in the queue and is never updated here;
         // ResetOrder sorts by it.
         var newFile = new PdfFileInfo
         {
@@ -335,7 +335,7 @@ public partial class MergeViewModel : ViewModelBase
             FileSizeBytes = fileInfo.Length,
             FileSizeFormatted = PdfFileInfo.FormatFileSize(fileInfo.Length),
             PageCount = pageCount,
-            AddedOrder = Files.Count + 1
+            AddedOrder = Files.Select(file => file.AddedOrder).DefaultIfEmpty().Max() + 1
         };
 
         Files.Add(newFile);

@@ -219,6 +219,7 @@ public partial class MetadataViewModel : ViewModelBase
             // fields left over from the previous file.
             SelectedFile = null;
             IsLoaded = false;
+            NotifyActionStateChanged();
             var message = $"{TL("Could not read metadata:")} {exception.Message}";
             _notifications.Error(message);
             SetValidation(message);

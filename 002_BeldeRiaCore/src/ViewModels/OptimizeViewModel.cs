@@ -34,6 +34,7 @@ public partial class OptimizeViewModel : ViewModelBase
     private string _suggestedOutputDirectory = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanEditInputs))]
     private bool _isGhostscriptReady;
 
     [ObservableProperty]
@@ -584,6 +585,7 @@ public partial class OptimizeViewModel : ViewModelBase
                 if (IsGhostscriptReady)
                 {
                     ClearGhostscriptPromptState();
+                    NotifyActionStateChanged();
                     return;
                 }
 
@@ -610,6 +612,7 @@ public partial class OptimizeViewModel : ViewModelBase
         finally
         {
             IsWatchingInstallation = false;
+            installerProcess.Dispose();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BeldeRia.Core.ViewModels;
 /// </summary>
 public partial class PageItem : ObservableObject
 {
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(OriginalPageSummary), nameof(PositionSummary))]
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(OriginalNumber), nameof(OriginalPageSummary), nameof(PositionSummary))]
     private int _originalIndex;
 
     public int OriginalNumber => OriginalIndex + 1;

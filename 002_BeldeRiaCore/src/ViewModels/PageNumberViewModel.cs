@@ -124,7 +124,7 @@ namespace BeldeRia.Core.ViewModels
         /// Checks the disk each time it is read. Because a folder can disappear without any
         /// property changing, the command state refreshes only when NotifyActionStateChanged runs.
         /// </summary>
-        public bool CanRetryLastPageNumbers => !IsBusy && HasValidRetryPath();
+        public bool CanRetryLastPageNumbers => !IsBusy && SelectedFile is not null && HasValidRetryPath();
         public string PlacementSummary => $"{SelectedPosition} / {SelectedAlignment}";
         public string FreePlanSummary => FreemiumPolicy.GetFreePlanSummary(FreemiumFeature.PageNumbering);
         public string SelectedFileDisplay => SelectedFile?.FileName ?? TL("Not selected");
@@ -165,14 +165,17 @@ namespace BeldeRia.Core.ViewModels
                 // below and reported as an Error state.
                 var pageCount = await Task.Run(() => _pdfService.GetPageCount(path));
                 SelectedFile = new PdfFileInfo(filePath, pageCount);
-                // Saving defaults to the folder of the input PDF.
+                // Saving defaults to the folder of the input PDF, and retry no longer writes to the
+                // previous file's output.
                 _suggestedOutputDirectory = Path.GetDirectoryName(path) ?? string.Empty;
+                _lastResolvedOutputPath = string.Empty;
                 ClearPageNumberOutcome();
                 NotifyActionStateChanged();
             }
             catch (Exception ex)
             {
                 SelectedFile = null;
+                NotifyActionStateChanged();
                 var message = $"{TL("We couldn't load that PDF:")} {ex.Message}";
                 _notifications.Error(message, "Error");
                 SetValidation(message);

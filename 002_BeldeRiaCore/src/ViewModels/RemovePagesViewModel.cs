@@ -215,6 +215,9 @@ public partial class RemovePagesViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
+            // The earlier file's queue and marks are dropped, so nothing is saved against the new path.
+            SelectedFile = null;
+            ResetPageQueue(0);
             var message = TL("Couldn't load that file:") + " " + ex.Message;
             _notifications.Error(message, "Error");
             SetValidation(message);
@@ -277,11 +280,11 @@ public partial class RemovePagesViewModel : ViewModelBase
         Pages.Clear();
         _removedPages.Clear();
 
-        // Flags are reset before re-adding so no stale selection mark survives; SelectedPage then
-        // marks the first item again.
+        // Flags are reset before re-adding so no stale selection mark survives, the current
+        // selection's aside; SelectedPage then marks the first item.
         foreach (var page in _allPages)
         {
-            page.IsSelected = false;
+            page.IsSelected = ReferenceEquals(page, _selectedPage);
             Pages.Add(page);
         }
 
@@ -426,6 +429,7 @@ public partial class RemovePagesViewModel : ViewModelBase
         OnPropertyChanged(nameof(QueueSummary));
         OnPropertyChanged(nameof(CanRemovePages));
         ExecuteRemoveCommand.NotifyCanExecuteChanged();
+        ChooseOutputLocationCommand.NotifyCanExecuteChanged();
     }
 
     private async Task<string> PickRemoveOutputPathAsync()

@@ -71,6 +71,7 @@ public partial class ReorderViewModel : ViewModelBase
     [NotifyCanExecuteChangedFor(nameof(RetrySaveReorderCommand))]
     [NotifyCanExecuteChangedFor(nameof(MoveSelectedUpCommand))]
     [NotifyCanExecuteChangedFor(nameof(MoveSelectedDownCommand))]
+    [NotifyCanExecuteChangedFor(nameof(ChooseOutputLocationCommand))]
     private bool _isBusy;
 
     [ObservableProperty]

@@ -434,6 +434,7 @@ public partial class RotateViewModel : ViewModelBase
         // rotating pages changes no observable property.
         ExecuteRotateCommand.NotifyCanExecuteChanged();
         ChooseOutputLocationCommand.NotifyCanExecuteChanged();
+        RetryRotateCommand.NotifyCanExecuteChanged();
     }
 
     private bool HasValidRetryPath()

@@ -116,7 +116,7 @@ public partial class SecurityViewModel : ViewModelBase
         !IsBusy && SelectedFile is not null && !string.IsNullOrWhiteSpace(Password);
 
     public bool CanRetryLastSecurity =>
-        !IsBusy && HasValidRetryPath() && !string.IsNullOrWhiteSpace(Password);
+        !IsBusy && SelectedFile is not null && HasValidRetryPath() && !string.IsNullOrWhiteSpace(Password);
 
     public string ModeSummary
     {
@@ -173,14 +173,17 @@ public partial class SecurityViewModel : ViewModelBase
             // lands in the catch.
             var pageCount = await Task.Run(() => _pdfService.GetPageCount(path!));
             SelectedFile = new PdfFileInfo(selectedPath, pageCount);
-            // The input's folder becomes the default save folder unless a valid retry path exists.
+            // The input's folder becomes the default save folder, and retry no longer writes to the
+            // previous file's output.
             _suggestedOutputDirectory = Path.GetDirectoryName(path!) ?? string.Empty;
+            _lastResolvedOutputPath = string.Empty;
             ClearSecurityOutcome();
             NotifyActionStateChanged();
         }
         catch (Exception ex)
         {
             SelectedFile = null;
+            NotifyActionStateChanged();
             var message = TL("We couldn't load that PDF:") + $" {ex.Message}";
             _notifications.Error(message, "Error");
             SetValidation(message);

@@ -20,11 +20,20 @@ public abstract class ViewModelBase : ObservableObject
     protected ViewModelBase()
     {
         Operation = new OperationState();
-        // These subscriptions are made for every instance and never removed here; the language
-        // service may be absent.
-        LicenseService.Current.LicenseChanged += HandleLicenseChanged;
-        if (LanguageService.Current != null)
-            LanguageService.Current.LanguageChanged += HandleLanguageChanged;
+        // These subscriptions are made for every instance and hold it only weakly, so a discarded
+        // view model can be collected; its handlers then remove themselves. The language service
+        // may be absent.
+        var self = new WeakReference<ViewModelBase>(this);
+        var license = LicenseService.Current;
+        Action? onLicense = null;
+        onLicense = () => { if (self.TryGetTarget(out var vm)) vm.HandleLicenseChanged(); else license.LicenseChanged -= onLicense; };
+        license.LicenseChanged += onLicense;
+        if (LanguageService.Current is { } language)
+        {
+            Action<AppLanguage>? onLanguage = null;
+            onLanguage = value => { if (self.TryGetTarget(out var vm)) vm.HandleLanguageChanged(value); else language.LanguageChanged -= onLanguage; };
+            language.LanguageChanged += onLanguage;
+        }
         PropertyChanged += OnViewModelPropertyChanged;
     }
 

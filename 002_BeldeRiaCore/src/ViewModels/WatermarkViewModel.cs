@@ -98,10 +98,11 @@ public partial class WatermarkViewModel : ViewModelBase
     public bool CanApplyWatermark => !IsBusy && SelectedFile is not null && !string.IsNullOrWhiteSpace(WatermarkText);
 
     /// <summary>
-    /// Retry needs a recorded path whose folder still exists. The folder check runs on every
+    /// Retry needs a loaded file and a recorded path whose folder still exists. The folder check runs on every
     /// evaluation, so a deleted folder disables retry the next time availability is re-queried.
     /// </summary>
     public bool CanRetryLastWatermark => !IsBusy
+                                         && SelectedFile is not null
                                          && HasValidRetryPath()
                                          && !string.IsNullOrWhiteSpace(WatermarkText);
 
@@ -181,6 +182,7 @@ public partial class WatermarkViewModel : ViewModelBase
             // The failure is reported three ways: as a notification, as the validation message and
             // as the Error workflow panel.
             SelectedFile = null;
+            NotifyActionStateChanged();
             string message = TL("We couldn't load that PDF:") + " " + ex.Message;
             _notifications.Error(message);
             SetValidation(message);
