@@ -6,6 +6,7 @@ using BeldeRia.Core.Abstractions;
 using BeldeRia.Core.Services;
 using BeldeRia.Core.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
+using PdfSharp.Pdf.IO;
 using Xunit;
 
 namespace BeldeRia.Tests;
@@ -134,6 +135,18 @@ public class DocumentToolsTests
     {
         var folder = TestHost.NewFolder();
         var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 3);
+        // Each page also draws a picture its resources lack, 2000 times: Ghostscript reports every
+        // one on standard error, far more text than a pipe holds.
+        using (var document = PdfReader.Open(input, PdfDocumentOpenMode.Modify))
+        {
+            foreach (var page in document.Pages)
+            {
+                page.Contents.AppendContent().CreateStream(System.Text.Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("/Missing Do\n", 2000))));
+            }
+
+            document.Save(input);
+        }
+
         var levels = Enum.GetValues<OptimizationLevel>();
         var outputs = levels.Select(level => Path.Combine(folder, $"{level}.pdf")).ToArray();
         var viewModel = TestHost.Create<OptimizeViewModel>(new AnsweringPicker([input, .. outputs]));
@@ -143,7 +156,7 @@ public class DocumentToolsTests
         foreach (var (level, output) in levels.Zip(outputs))
         {
             viewModel.SelectedLevel = level;
-            await viewModel.ExecuteOptimizeCommand.ExecuteAsync(null);
+            await viewModel.ExecuteOptimizeCommand.ExecuteAsync(null).WaitAsync(TimeSpan.FromMinutes(1));
             Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
             Assert.Equal("3", PdfInfo(output, "Pages"));
         }

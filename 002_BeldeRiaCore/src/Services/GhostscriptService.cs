@@ -223,11 +223,13 @@ public class GhostscriptService : IGhostscriptService
 
         if (!process.Start()) throw new Exception(TL("Failed to start Ghostscript process."));
 
-        // On failure, the error stream is read after the process exits, and its text is appended
-        // to the exception message.
+        // Both streams are read while the process runs, so a full pipe never blocks Ghostscript.
+        // On failure, the error text is appended to the exception message.
+        process.BeginOutputReadLine();
+        var errorText = process.StandardError.ReadToEndAsync();
         if (!await tcs.Task)
         {
-            var error = await process.StandardError.ReadToEndAsync();
+            var error = await errorText;
             throw new Exception(TL("Ghostscript failed with error:") + " " + error);
         }
     }
