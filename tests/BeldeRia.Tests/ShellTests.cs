@@ -106,6 +106,8 @@ public class ShellTests
         Assert.Equal(AppLanguage.Indonesian, preferences.Language);
         shell.ToggleLanguageCommand.Execute(null);
         Assert.Equal("Merge PDF", merge.Title);
+        // Text re-translated back to English keeps the word File, which maps to itself.
+        Assert.Equal("File 2 of 3 • Filename.pdf", TestHost.Services.GetRequiredService<ILanguageService>().TranslateText("File 2 of 3 • Filename.pdf"));
 
         var theme = preferences.Theme;
         shell.ToggleThemeCommand.Execute(null);

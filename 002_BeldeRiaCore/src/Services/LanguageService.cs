@@ -823,14 +823,15 @@ namespace BeldeRia.Core.Services
         /// IndonesianLiterals. Several English phrases can share one Indonesian value: "No PDFs
         /// loaded" and "No PDF loaded" both map to "Belum ada PDF". Values are therefore grouped,
         /// and the first key in each group's enumeration order becomes the English result, so only
-        /// one of those phrases can ever come back. Static fields initialize in textual order, so
+        /// one of those phrases can ever come back, except that a key equal to its value wins: "File"
+        /// maps back to "File", not to "Files". Static fields initialize in textual order, so
         /// this declaration must stay below IndonesianLiterals; placed above it, the source would
         /// still be null and type initialization would fail.
         /// </summary>
         private static readonly IReadOnlyDictionary<string, string> EnglishLiterals = new Dictionary<string, string>(
             IndonesianLiterals
                 .GroupBy(pair => pair.Value, StringComparer.Ordinal)
-                .ToDictionary(group => group.Key, group => group.First().Key, StringComparer.Ordinal),
+                .ToDictionary(group => group.Key, group => group.Any(pair => pair.Key == group.Key) ? group.Key : group.First().Key, StringComparer.Ordinal),
             StringComparer.Ordinal);
 
         /// <summary>
