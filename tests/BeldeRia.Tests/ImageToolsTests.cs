@@ -85,6 +85,7 @@ public class ImageToolsTests
     [InlineData("text.pdf", "SelectedStrategy=PreserveQuality", "Skipping OCR because selectable text already exists.")]
     [InlineData("photo.png", "SelectedStrategy=PreserveQuality", "OcrEngine=Syncfusion")]
     [InlineData("page.png", "SelectedStrategy=AggressiveCompression", "OcrEngine=Syncfusion")]
+    [InlineData("grey.png", "SelectedStrategy=Balanced", "OcrEngine=Syncfusion")]
     [InlineData("blank.png", "SelectedStrategy=Balanced", "Searchable candidate detection failed; falling back to the smallest valid PDF candidate.")]
     public async Task Pipeline_picks_its_strategy_from_the_page_and_keeps_a_valid_output(string name, string strategy, string decision)
     {
@@ -104,7 +105,10 @@ public class ImageToolsTests
                 MakeImage(input, 800, 600, null, Color.OrangeRed, Color.SeaGreen);
                 break;
             case "page.png":
-                MakeImage(input, 1240, 1754, string.Join("\n", Enumerable.Repeat("Dense lines of printed text fill this whole page", 40)));
+            case "grey.png":
+                // The same page on grey paper is not black and white.
+                var paper = name == "grey.png" ? Color.Silver : Color.White;
+                MakeImage(input, 1240, 1754, string.Join("\n", Enumerable.Repeat("Dense lines of printed text fill this whole page", 40)), paper, paper);
                 break;
             default:
                 MakeImage(input, 800, 600, null);

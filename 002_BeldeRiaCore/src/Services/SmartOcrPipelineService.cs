@@ -455,10 +455,8 @@ public sealed class SmartOcrPipelineService
         // gives 0.05, above the 0.045 text threshold and below the 0.085 photo cut-off.
         var edgeDensity = Cv2.CountNonZero(edges) / (double)(edges.Rows * edges.Cols);
 
-        using var binary = new Mat();
-        // Block size 31 and constant 15 match the binarisation used in PreprocessImage.
-        Cv2.AdaptiveThreshold(gray, binary, 255, AdaptiveThresholdTypes.GaussianC, ThresholdTypes.Binary, 31, 15);
-        var nearBinaryRatio = ComputeNearBinaryRatio(binary);
+        // Measured on the grey image itself: a thresholded copy holds only 0 and 255.
+        var nearBinaryRatio = ComputeNearBinaryRatio(gray);
 
         // A mean saturation from 18 up to below 28 sets neither the black-and-white flag nor the
         // colour flag, and BuildDocumentAnalysis counts such a page as mixed text. Photo-heavy
