@@ -1055,17 +1055,21 @@ public sealed class SmartOcrPipelineService
 
     /// <summary>
     /// Appends every page of each existing input, in list order, into one new document; missing
-    /// files are skipped without error.
+    /// files are skipped without error. Imported pages can still read from their sources, so each
+    /// source document and stream stays open until the merged document is saved.
     /// </summary>
     private static void MergePdfSegments(IReadOnlyList<string> inputPaths, string outputPath)
     {
         using var outputDocument = new PdfDocument();
         outputDocument.EnableMemoryOptimization = true;
+        var sources = new List<IDisposable>();
 
         foreach (var inputPath in inputPaths.Where(File.Exists))
         {
-            using var sourceStream = new FileStream(inputPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            using var loadedDocument = new PdfLoadedDocument(sourceStream);
+            var sourceStream = new FileStream(inputPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            var loadedDocument = new PdfLoadedDocument(sourceStream);
+            sources.Add(loadedDocument);
+            sources.Add(sourceStream);
             loadedDocument.EnableMemoryOptimization = true;
             outputDocument.ImportPageRange(loadedDocument, 0, loadedDocument.Pages.Count - 1);
         }
@@ -1073,6 +1077,7 @@ public sealed class SmartOcrPipelineService
         using var outputStream = new FileStream(outputPath, FileMode.Create, FileAccess.Write, FileShare.None);
         outputDocument.Save(outputStream);
         outputDocument.Close(true);
+        sources.ForEach(source => source.Dispose());
     }
 
     /// <summary>
