@@ -844,6 +844,10 @@ public sealed class SmartOcrPipelineService
             throw new InvalidOperationException(TL("Failed to start Ghostscript."));
         }
 
+        // Both streams are read while the process runs, so a full pipe never blocks Ghostscript.
+        process.BeginOutputReadLine();
+        var errorTextTask = process.StandardError.ReadToEndAsync(cancellationToken);
+
         // Cancellation ends the wait by throwing OperationCanceledException.
         await process.WaitForExitAsync(cancellationToken);
 
@@ -851,7 +855,7 @@ public sealed class SmartOcrPipelineService
         // translated generic message when that text is blank.
         if (process.ExitCode != 0)
         {
-            var errorText = await process.StandardError.ReadToEndAsync(cancellationToken);
+            var errorText = await errorTextTask;
             throw new InvalidOperationException(string.IsNullOrWhiteSpace(errorText)
                 ? TL("Ghostscript optimization failed.")
                 : errorText.Trim());
