@@ -848,7 +848,8 @@ public sealed class SmartOcrPipelineService
         process.BeginOutputReadLine();
         var errorTextTask = process.StandardError.ReadToEndAsync(cancellationToken);
 
-        // Cancellation ends the wait by throwing OperationCanceledException.
+        // Cancellation kills the process and ends the wait by throwing OperationCanceledException.
+        using var killOnCancel = cancellationToken.Register(() => process.Kill());
         await process.WaitForExitAsync(cancellationToken);
 
         // A non-zero exit raises an exception with the trimmed standard error text, or with a
