@@ -246,10 +246,10 @@ public sealed class SmartOcrPipelineService
                         LogDecision("Ghostscript output accepted.");
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException)
                 {
-                    // Any failure, including a non-zero exit, only drops this candidate; the run
-                    // continues with the Syncfusion result.
+                    // Any failure other than cancellation, including a non-zero exit, only drops
+                    // this candidate; the run continues with the Syncfusion result.
                     LogDecision("Ghostscript skipped after failure: " + ex.Message);
                     ghostscriptCandidatePath = null;
                 }
