@@ -1,6 +1,6 @@
 /*
- * Makes a searchable PDF by trying the Syncfusion engine first. If that throws any exception,
- * including one raised by cancellation, it falls back to RapidOCR, but only when that engine
+ * Makes a searchable PDF by trying the Syncfusion engine first. If that throws any exception
+ * other than one raised by cancellation, it falls back to RapidOCR, but only when that engine
  * reports it can handle the request. Each engine choice and each failure is written to the OCR
  * log.
  */
@@ -35,7 +35,7 @@ public sealed class CompositeSearchablePdfOcrEngine : ISearchablePdfOcrEngine
             await _syncfusionEngine.CreateSearchablePdfAsync(request, outputPath, cancellationToken);
             return;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             SmartOcrLog.Write("Syncfusion OCR failed, evaluating RapidOCR fallback: " + ex.Message);
         }
