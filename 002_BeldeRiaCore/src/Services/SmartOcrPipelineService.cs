@@ -246,10 +246,10 @@ public sealed class SmartOcrPipelineService
                         LogDecision("Ghostscript output accepted.");
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException)
                 {
-                    // Any failure, including a non-zero exit, only drops this candidate; the run
-                    // continues with the Syncfusion result.
+                    // Any failure other than cancellation, including a non-zero exit, only drops
+                    // this candidate; the run continues with the Syncfusion result.
                     LogDecision("Ghostscript skipped after failure: " + ex.Message);
                     ghostscriptCandidatePath = null;
                 }
@@ -455,10 +455,8 @@ public sealed class SmartOcrPipelineService
         // gives 0.05, above the 0.045 text threshold and below the 0.085 photo cut-off.
         var edgeDensity = Cv2.CountNonZero(edges) / (double)(edges.Rows * edges.Cols);
 
-        using var binary = new Mat();
-        // Block size 31 and constant 15 match the binarisation used in PreprocessImage.
-        Cv2.AdaptiveThreshold(gray, binary, 255, AdaptiveThresholdTypes.GaussianC, ThresholdTypes.Binary, 31, 15);
-        var nearBinaryRatio = ComputeNearBinaryRatio(binary);
+        // Measured on the grey image itself: a thresholded copy holds only 0 and 255.
+        var nearBinaryRatio = ComputeNearBinaryRatio(gray);
 
         // A mean saturation from 18 up to below 28 sets neither the black-and-white flag nor the
         // colour flag, and BuildDocumentAnalysis counts such a page as mixed text. Photo-heavy
@@ -846,14 +844,19 @@ public sealed class SmartOcrPipelineService
             throw new InvalidOperationException(TL("Failed to start Ghostscript."));
         }
 
-        // Cancellation ends the wait by throwing OperationCanceledException.
+        // Both streams are read while the process runs, so a full pipe never blocks Ghostscript.
+        process.BeginOutputReadLine();
+        var errorTextTask = process.StandardError.ReadToEndAsync(cancellationToken);
+
+        // Cancellation kills the process and ends the wait by throwing OperationCanceledException.
+        using var killOnCancel = cancellationToken.Register(() => process.Kill());
         await process.WaitForExitAsync(cancellationToken);
 
         // A non-zero exit raises an exception with the trimmed standard error text, or with a
         // translated generic message when that text is blank.
         if (process.ExitCode != 0)
         {
-            var errorText = await process.StandardError.ReadToEndAsync(cancellationToken);
+            var errorText = await errorTextTask;
             throw new InvalidOperationException(string.IsNullOrWhiteSpace(errorText)
                 ? TL("Ghostscript optimization failed.")
                 : errorText.Trim());
@@ -1057,17 +1060,21 @@ public sealed class SmartOcrPipelineService
 
     /// <summary>
     /// Appends every page of each existing input, in list order, into one new document; missing
-    /// files are skipped without error.
+    /// files are skipped without error. Imported pages can still read from their sources, so each
+    /// source document and stream stays open until the merged document is saved.
     /// </summary>
     private static void MergePdfSegments(IReadOnlyList<string> inputPaths, string outputPath)
     {
         using var outputDocument = new PdfDocument();
         outputDocument.EnableMemoryOptimization = true;
+        var sources = new List<IDisposable>();
 
         foreach (var inputPath in inputPaths.Where(File.Exists))
         {
-            using var sourceStream = new FileStream(inputPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            using var loadedDocument = new PdfLoadedDocument(sourceStream);
+            var sourceStream = new FileStream(inputPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            var loadedDocument = new PdfLoadedDocument(sourceStream);
+            sources.Add(loadedDocument);
+            sources.Add(sourceStream);
             loadedDocument.EnableMemoryOptimization = true;
             outputDocument.ImportPageRange(loadedDocument, 0, loadedDocument.Pages.Count - 1);
         }
@@ -1075,6 +1082,7 @@ public sealed class SmartOcrPipelineService
         using var outputStream = new FileStream(outputPath, FileMode.Create, FileAccess.Write, FileShare.None);
         outputDocument.Save(outputStream);
         outputDocument.Close(true);
+        sources.ForEach(source => source.Dispose());
     }
 
     /// <summary>
