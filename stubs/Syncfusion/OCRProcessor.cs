@@ -5,7 +5,7 @@
 // What is not done, because no package here does it:
 // - Conformance (PDF/A-1b) is kept as set; the saved file is an ordinary PDF.
 // - Image straightening and the enhancement options other than grayscale (deskew, denoise,
-//   contrast, binarize) are not applied to the rendered page; tesseract binarizes internally.
+//   contrast, binarize) are not applied to the rendered page; tesseract binarizes internally, area by area.
 // - Pages are read as loaded: changes made to the document in memory before OCR are not seen.
 using System.Diagnostics;
 using System.Globalization;
@@ -116,6 +116,10 @@ public class OCRProcessor : IDisposable
         start.ArgumentList.Add(((int)Settings.PageSegment).ToString(CultureInfo.InvariantCulture));
         start.ArgumentList.Add("--dpi");
         start.ArgumentList.Add(Dpi.ToString(CultureInfo.InvariantCulture));
+        // Sauvola thresholding weighs each area on its own, so text on a grey scan laid on a white
+        // page is not lost with the grey when one threshold is taken for the whole page.
+        start.ArgumentList.Add("-c");
+        start.ArgumentList.Add("thresholding_method=2");
         start.ArgumentList.Add("tsv");
 
         Process process;
