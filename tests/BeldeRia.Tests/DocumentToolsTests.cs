@@ -1,7 +1,11 @@
 // Watermark, page numbers, security, metadata and optimize, each run through its view model as its
 // screen runs it and checked with poppler-utils and qpdf; then the option and free-plan rules.
 using System.Diagnostics;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using BeldeRia.Avalonia.Views;
 using BeldeRia.Core.Abstractions;
 using BeldeRia.Core.Services;
 using BeldeRia.Core.ViewModels;
@@ -166,6 +170,35 @@ public class DocumentToolsTests
         Assert.Equal("Trial limit reached", viewModel.WorkflowTitle);
         Assert.Contains("most aggressive optimization on up to 3 pages", viewModel.WorkflowMessage);
         Assert.False(File.Exists(output));
+    }
+
+    [AvaloniaFact]
+    public async Task Optimize_open_folder_and_open_file_do_nothing_when_no_program_can_open_them()
+    {
+        var folder = TestHost.NewFolder();
+        var input = TestHost.MakePdf(Path.Combine(folder, "in.pdf"), 1);
+        var viewModel = TestHost.Create<OptimizeViewModel>(new AnsweringPicker(input, Path.Combine(folder, "out.pdf")));
+        await viewModel.PickInputFileCommand.ExecuteAsync(null);
+        await viewModel.ExecuteOptimizeCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsSuccessState, viewModel.WorkflowMessage);
+        var view = new OptimizeView();
+        var window = new Window { Content = view, DataContext = viewModel };
+        window.Show();
+        var path = Environment.GetEnvironmentVariable("PATH");
+        // A PATH without xdg-open leaves the shell nothing to open the folder or the file with.
+        Environment.SetEnvironmentVariable("PATH", folder);
+        try
+        {
+            foreach (var button in view.GetVisualDescendants().OfType<Button>().Where(button => button.Content is "Open Folder" or "Open File"))
+            {
+                button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            window.Close();
+        }
     }
 
     [AvaloniaFact]

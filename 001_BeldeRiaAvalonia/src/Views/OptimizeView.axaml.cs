@@ -49,13 +49,19 @@ public partial class OptimizeView : UserControl
             Directory.Exists(folder))
         {
             // UseShellExecute lets the operating system open a directory or file with its default
-            // application.
-            Process.Start(new ProcessStartInfo
+            // application; a failed launch is ignored, so the page stays open.
+            try
             {
-                FileName = folder,
-                UseShellExecute = true,
-                Verb = "open"
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = folder,
+                    UseShellExecute = true,
+                    Verb = "open"
+                });
+            }
+            catch
+            {
+            }
         }
     }
 
@@ -69,12 +75,18 @@ public partial class OptimizeView : UserControl
 
         if (File.Exists(vm.CompletedOutputPath))
         {
-            Process.Start(new ProcessStartInfo
+            try
             {
-                FileName = vm.CompletedOutputPath,
-                UseShellExecute = true,
-                Verb = "open"
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = vm.CompletedOutputPath,
+                    UseShellExecute = true,
+                    Verb = "open"
+                });
+            }
+            catch
+            {
+            }
         }
     }
     private void OnAttachedToVisualTree(object? sender, VisualTreeAttachmentEventArgs e)
