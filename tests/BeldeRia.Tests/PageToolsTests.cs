@@ -1,5 +1,6 @@
 // Merge, Split, Reorder, Remove pages and Rotate through their view models as the program builds
-// them, on real files; the rules they rest on; and their screens with pages loaded.
+// them, on real files; the rules they rest on; and their screens with pages loaded or with none.
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -242,5 +243,23 @@ public class PageToolsTests
         var frame = TestHost.Services.GetRequiredService<IPdfPreviewRenderer>().RenderPagePreview(pdf, 1, 100)!;
         Assert.Equal((100, 200), (frame.Width, frame.Height));
         Assert.Contains(frame.Pixels, value => value < 128);
+    }
+
+    [AvaloniaFact]
+    public void The_screens_with_nothing_loaded_show_their_empty_state_card_rounded()
+    {
+        (Control View, object ViewModel)[] screens =
+        [
+            (new ReorderView(), TestHost.Create<ReorderViewModel>()),
+            (new ImageOcrView(), TestHost.Create<ImageOcrViewModel>()),
+        ];
+        foreach (var (view, viewModel) in screens)
+        {
+            var window = new Window { Content = view, DataContext = viewModel };
+            window.Show();
+            var card = view.GetVisualDescendants().OfType<Border>().First(border => border.Classes.Contains("merge-empty-state"));
+            Assert.Equal(new CornerRadius(20), card.CornerRadius);
+            window.Close();
+        }
     }
 }

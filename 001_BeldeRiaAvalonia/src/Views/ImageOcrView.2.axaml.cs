@@ -361,7 +361,7 @@ public partial class ImageOcrView : UserControl
     Name = "RootImageOcrView";
     nameScope.Register("RootImageOcrView", this);
 
-    Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
+    Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
     {
       Setters =
       {
@@ -371,7 +371,7 @@ public partial class ImageOcrView : UserControl
         new Setter(Border.CornerRadiusProperty, new CornerRadius(20))
       }
     });
-    Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
+    Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
     {
       Setters =
       {
@@ -383,7 +383,7 @@ public partial class ImageOcrView : UserControl
         new Setter(Layoutable.MinHeightProperty, 108d)
       }
     });
-    Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
+    Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
     {
       Setters =
       {

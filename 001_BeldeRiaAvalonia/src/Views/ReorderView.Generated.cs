@@ -133,7 +133,7 @@ namespace BeldeRia.Avalonia.Views
             // The merge-empty-state class styles the card built in CreateEmptyState; its 20 px
             // radius and 1 px border come from here rather than from the control itself.
             Styles.Add(CreateStyle(
-                x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"),
+                x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"),
                 new Setter(Border.BackgroundProperty, new DynamicResourceExtension("PreviewCardBackgroundBrush")),
                 new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("PreviewCardBorderBrush")),
                 new Setter(Border.BorderThicknessProperty, new Thickness(1)),
@@ -142,7 +142,7 @@ namespace BeldeRia.Avalonia.Views
             // Gives the drop zone a floor of 320 by 108 px, so it keeps that size even though its
             // only content, the 72 px orb button, is smaller.
             Styles.Add(CreateStyle(
-                x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"),
+                x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"),
                 new Setter(Border.BackgroundProperty, new DynamicResourceExtension("PreviewPanelBackgroundBrush")),
                 new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("PreviewPanelBorderBrush")),
                 new Setter(Border.BorderThicknessProperty, new Thickness(1)),
@@ -153,7 +153,7 @@ namespace BeldeRia.Avalonia.Views
             // A 22 px radius on the 72 by 72 orb rounds its corners without making it a full
             // circle, which would need 36.
             Styles.Add(CreateStyle(
-                x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"),
+                x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"),
                 new Setter(Border.CornerRadiusProperty, new CornerRadius(22)),
                 new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("PreviewPanelBorderBrush")),
                 new Setter(Border.BorderThicknessProperty, new Thickness(1))));
