@@ -252,6 +252,10 @@ public class PageToolsTests
         [
             (new ReorderView(), TestHost.Create<ReorderViewModel>()),
             (new ImageOcrView(), TestHost.Create<ImageOcrViewModel>()),
+            (new ImagesView(), TestHost.Create<ImagesViewModel>()),
+            (new MergeView(), TestHost.Create<MergeViewModel>()),
+            (new RemovePagesView(), TestHost.Create<RemovePagesViewModel>()),
+            (new RotateView(), TestHost.Create<RotateViewModel>()),
         ];
         foreach (var (view, viewModel) in screens)
         {

@@ -39,7 +39,7 @@ public partial class ImagesView : UserControl
         Name = "RootImagesView";
         nameScope.Register("RootImagesView", this);
 
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
         {
             Setters =
             {
@@ -49,7 +49,7 @@ public partial class ImagesView : UserControl
                 new Setter(Border.CornerRadiusProperty, new CornerRadius(20))
             }
         });
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
         {
             Setters =
             {
@@ -61,7 +61,7 @@ public partial class ImagesView : UserControl
                 new Setter(Layoutable.MinHeightProperty, 108d)
             }
         });
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
         {
             Setters =
             {

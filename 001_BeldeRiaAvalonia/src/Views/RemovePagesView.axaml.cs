@@ -171,7 +171,7 @@ public partial class RemovePagesView : UserControl
 
         // Used by the empty-state border that the queue card shows while no document is loaded.
         // The selector matches it anywhere under a UserControl.
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-state"))
         {
             Setters =
             {
@@ -184,7 +184,7 @@ public partial class RemovePagesView : UserControl
 
         // The inner drop-zone frame of the empty state. The minimum sizes keep it at least 320 by
         // 108 even though its only content is a 72 px orb button.
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-dropzone"))
         {
             Setters =
             {
@@ -199,7 +199,7 @@ public partial class RemovePagesView : UserControl
 
         // Corner radius 22 on a 72 px square rounds the orb's corners without turning it into a
         // full circle. The empty-state builder sets its background separately.
-        Styles.Add(new Style(x => x.OfType<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
+        Styles.Add(new Style(x => x.Is<UserControl>().Descendant().OfType<Border>().Class("merge-empty-orb"))
         {
             Setters =
             {

@@ -49,7 +49,7 @@ public partial class RotateView : UserControl
     /// view, such as the empty-state card and its parts.
     /// </summary>
     private static Selector EmptyStateBorder(Selector? selector, string className) =>
-        selector.OfType<UserControl>().Descendant().OfType<Border>().Class(className);
+        selector.Is<UserControl>().Descendant().OfType<Border>().Class(className);
 
     /// <summary>
     /// Builds the styles first and the controls after, then assigns Content and registers the name
