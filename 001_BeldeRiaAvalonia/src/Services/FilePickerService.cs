@@ -3,7 +3,8 @@
  * the chosen items into local file-system paths. Every method first looks up the provider. If
  * there is none, it returns an empty list or null, the same result a cancelled picker gives, so
  * callers treat both cases alike. Open pickers filter by file patterns. Save pickers also set a
- * default extension and MIME type, plus a starting folder when one can be resolved.
+ * default extension and MIME type; they and the folder picker start in the suggested folder when
+ * one can be resolved.
  */
 using Avalonia.Platform.Storage;
 using BeldeRia.Core.Abstractions;
@@ -115,10 +116,20 @@ public class FilePickerService : IFilePickerService
         var sp = GetStorageProvider();
         if (sp is null) return null;
 
+        IStorageFolder? startLocation = null;
+
+        // Same start-folder rule as the save pickers.
+        if (!string.IsNullOrWhiteSpace(suggestedStartLocation) &&
+            Uri.TryCreate(suggestedStartLocation, UriKind.Absolute, out var uri))
+        {
+            startLocation = await sp.TryGetFolderFromPathAsync(uri);
+        }
+
         var options = new FolderPickerOpenOptions
         {
             Title = "Select Folder",
-            AllowMultiple = false
+            AllowMultiple = false,
+            SuggestedStartLocation = startLocation
         };
 
         IReadOnlyList<IStorageFolder> folders;
