@@ -159,7 +159,8 @@ public static class UiLocalizationService
         if (string.IsNullOrWhiteSpace(original))
             return;
 
-        setter(LanguageService.Current?.TranslateLiteral(original) ?? original);
+        // Each setter translates the text it is handed, so it gets the original.
+        setter(original);
     }
 
     private static string? GetOriginal(object target, string key, Func<string?> getter)
