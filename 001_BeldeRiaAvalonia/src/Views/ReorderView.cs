@@ -479,8 +479,8 @@ public partial class ReorderView : UserControl
             // The token only stops the task from starting; the check after the await drops the
             // result of a request that was cancelled meanwhile.
             var frame = await Task.Run(() => _pdfService.RenderPagePreview(inputPath, page.OriginalIndex, 360), previewCts.Token);
-            previewCts.Token.ThrowIfCancellationRequested();
-            if (requestVersion != _previewRequestVersion)
+            // Read without Token, which throws once CancelPreviewLoad has disposed the source.
+            if (previewCts.IsCancellationRequested || requestVersion != _previewRequestVersion)
             {
                 return;
             }
