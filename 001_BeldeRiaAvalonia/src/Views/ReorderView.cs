@@ -498,6 +498,8 @@ public partial class ReorderView : UserControl
                 return;
             }
 
+            // The replaced bitmap is disposed, as SetPreviewPlaceholder disposes it.
+            (ActivePagePreviewImage.Source as IDisposable)?.Dispose();
             ActivePagePreviewImage.Source = bitmap;
             ActivePagePreviewImage.IsVisible = true;
             ActivePagePreviewPlaceholder.IsVisible = false;
