@@ -1,6 +1,6 @@
 /*
  * Builds the page list's templates: every Build call creates a new VirtualizingStackPanel for
- * laying out items, and each page gets the row card whose markup is ReorderView.axaml.
+ * laying out items, and each page gets the row card whose markup is ReorderPageCard.axaml.
  */
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;

@@ -1,6 +1,6 @@
 /*
  * Code-behind for the page-removal list. Presses anywhere in a row, including on its delete
- * button, select that row's page; each row is the page card whose markup is RemovePagesView.axaml.
+ * button, select that row's page; each row is the page card whose markup is RemovePagesPageCard.axaml.
  */
 using Avalonia;
 using Avalonia.Controls;
