@@ -124,11 +124,10 @@ namespace BeldeRia.Avalonia.Views
                 x => x.OfType<ListBox>().Class("queue-list").Child().OfType<ListBoxItem>().Class(":selected").Descendant().OfType<Border>().Name("OrderBadge"),
                 new Setter(Border.BackgroundProperty, new DynamicResourceExtension("PrimaryBlueBrush"))));
 
-            // 0xFFFFFFFF is opaque white in ARGB. It is a fixed brush rather than a resource, so
-            // it stays white in every theme.
+            // A fixed white brush rather than a resource, so it stays white in every theme.
             Styles.Add(CreateStyle(
                 x => x.OfType<ListBox>().Class("queue-list").Child().OfType<ListBoxItem>().Class(":selected").Descendant().OfType<TextBlock>().Name("OrderText"),
-                new Setter(TextBlock.ForegroundProperty, new ImmutableSolidColorBrush(0xFFFFFFFF))));
+                new Setter(TextBlock.ForegroundProperty, new ImmutableSolidColorBrush(Colors.White))));
 
             // The merge-empty-state class styles the card built in CreateEmptyState; its 20 px
             // radius and 1 px border come from here rather than from the control itself.
@@ -385,7 +384,7 @@ namespace BeldeRia.Avalonia.Views
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,
-                Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+                Background = new ImmutableSolidColorBrush(Colors.Transparent),
                 BorderThickness = new Thickness(0),
                 Padding = new Thickness(0),
                 MinWidth = 0,

@@ -237,7 +237,7 @@ public partial class RotateView : UserControl
                                     [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center,
-                                    Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+                                    Background = new ImmutableSolidColorBrush(Colors.Transparent),
                                     BorderThickness = new Thickness(0),
                                     Padding = new Thickness(0),
                                     MinWidth = 0,
