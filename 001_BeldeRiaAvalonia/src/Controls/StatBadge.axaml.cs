@@ -12,7 +12,7 @@ namespace BeldeRia.Avalonia.Controls
     {
         public StatBadge()
         {
-            InitializeComponent(true);
+            InitializeComponent();
         }
 
         /// <summary>
@@ -20,19 +20,19 @@ namespace BeldeRia.Avalonia.Controls
         /// nothing flows back.
         /// </summary>
         public static readonly StyledProperty<string> LabelProperty =
-        AvaloniaProperty.Register<StatBadge, string>("Label", default(string), false, global::Avalonia.Data.BindingMode.OneWay, null, null, false);
+        AvaloniaProperty.Register<StatBadge, string>(nameof(Label));
         public string Label
         {
-            get { return GetValue<string>(LabelProperty); }
-            set { SetValue<string>(LabelProperty, value); }
+            get { return GetValue(LabelProperty); }
+            set { SetValue(LabelProperty, value); }
         }
 
         public static readonly StyledProperty<string> ValueProperty =
-        AvaloniaProperty.Register<StatBadge, string>("Value", default(string), false, global::Avalonia.Data.BindingMode.OneWay, null, null, false);
+        AvaloniaProperty.Register<StatBadge, string>(nameof(Value));
         public string Value
         {
-            get { return GetValue<string>(ValueProperty); }
-            set { SetValue<string>(ValueProperty, value); }
+            get { return GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
     }
 }

@@ -215,7 +215,6 @@ public partial class ImageOcrView : UserControl
     // CanReorderQueue ensures there are at least two files, so the range is valid; for example,
     // index 5 with four files becomes 3.
     int toIndex = Math.Clamp(insertionIndex, 0, lastIndex);
-    int fromIndex = DragFromIndex;
     if (DragFromIndex >= 0 && toIndex != DragFromIndex)
     {
       Vm.MoveFile(DragFromIndex, toIndex);
@@ -310,7 +309,7 @@ public partial class ImageOcrView : UserControl
       return 0;
     var current = FilesBox.InputHitTest(pointer);
     if (!IsDraggingForReorder)
-      return ClearInsertionIndex();
+      return FallbackInsertionIndex();
     var currentStyled = current as global::Avalonia.StyledElement;
     while (currentStyled != null
            && currentStyled.DataContext is not ImageFileInfo
@@ -320,13 +319,13 @@ public partial class ImageOcrView : UserControl
     }
     int index = currentStyled?.DataContext is ImageFileInfo hoveredItem
         ? items.IndexOf(hoveredItem)
-        : ClearInsertionIndex();
+        : FallbackInsertionIndex();
     if (index < 0)
-      return ClearInsertionIndex();
+      return FallbackInsertionIndex();
     return Math.Clamp(index, 0, items.Count - 1);
   }
 
-  private int ClearInsertionIndex() => DragFromIndex;
+  private int FallbackInsertionIndex() => DragFromIndex;
 
   private void ClearReorderClasses()
   {

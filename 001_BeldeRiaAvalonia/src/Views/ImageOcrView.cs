@@ -209,7 +209,7 @@ namespace BeldeRia.Avalonia.Views
             UpdateGhostPosition(e.GetPosition(DragCanvas));
 
             var hit = FilesBox.InputHitTest(pos) as Visual;
-            var targetContainer = (hit as Visual)?
+            var targetContainer = hit?
                 .GetVisualAncestors()
                 .OfType<ListBoxItem>()
                 .FirstOrDefault();
@@ -273,7 +273,7 @@ namespace BeldeRia.Avalonia.Views
 
             var pos = e.GetPosition(FilesBox);
             var hit = FilesBox.InputHitTest(pos) as Visual;
-            var targetContainer = (hit as Visual)?
+            var targetContainer = hit?
                 .GetVisualAncestors()
                 .OfType<ListBoxItem>()
                 .FirstOrDefault();
@@ -318,7 +318,7 @@ namespace BeldeRia.Avalonia.Views
             return files.Any(file =>
             {
                 var path = file.TryGetLocalPath();
-                return !string.IsNullOrWhiteSpace(path) && IsSupportedOcrPath(path!);
+                return !string.IsNullOrWhiteSpace(path) && IsSupportedOcrPath(path);
             });
         }
 

@@ -244,12 +244,12 @@ public partial class ImagesView : UserControl
         var hit = (FilesListBox.InputHitTest(pos) as Visual)
                   ?.GetVisualAncestors().OfType<ListBoxItem>().FirstOrDefault();
 
-        if (hit != null && _draggedData != null && DataContext is ImagesViewModel vm2)
+        if (hit != null && _draggedData != null && DataContext is ImagesViewModel reorderVm)
         {
             // Example with A, B, C, D: dropping A (index 0) on the lower half of C (index 2) gives
             // insert 3, and since 0 is below 3 it becomes 2.
             var hitIndex = FilesListBox.IndexFromContainer(hit);
-            var oldIndex = vm2.Files.IndexOf(_draggedData);
+            var oldIndex = reorderVm.Files.IndexOf(_draggedData);
 
             var relativeY = e.GetPosition(hit).Y;
             var dropToTop = relativeY < hit.Bounds.Height / 2;
@@ -265,10 +265,10 @@ public partial class ImagesView : UserControl
 
                 // Keeps the index within 0 to Count - 1, since the lower half of an item gives
                 // hitIndex + 1.
-                insertIndex = Math.Clamp(insertIndex, 0, vm2.Files.Count - 1);
-                vm2.MoveFile(oldIndex, insertIndex);
+                insertIndex = Math.Clamp(insertIndex, 0, reorderVm.Files.Count - 1);
+                reorderVm.MoveFile(oldIndex, insertIndex);
                 // The moved entry is selected again so the selection follows it to its new place.
-                vm2.SelectedFile = _draggedData;
+                reorderVm.SelectedFile = _draggedData;
             }
         }
 

@@ -53,7 +53,7 @@ public partial class MergeView : UserControl
 
     public MergeView()
     {
-        InitializeComponent(true);
+        InitializeComponent();
         Loaded += OnViewLoaded;
         Unloaded += OnViewUnloaded;
         FilesListBox.ItemTemplate = new FuncDataTemplate<PdfFileInfo>((_, _) => CreateFileQueueItem());
@@ -209,7 +209,7 @@ public partial class MergeView : UserControl
 
     private void OnDragOver(object? sender, DragEventArgs e)
     {
-        if (base.DataContext is MergeViewModel vm && vm.IsBusy)
+        if (DataContext is MergeViewModel vm && vm.IsBusy)
         {
             e.DragEffects = DragDropEffects.None;
             return;
@@ -292,12 +292,12 @@ public partial class MergeView : UserControl
 
         if (hovered is not null && _draggedData is not null)
         {
-            if (DataContext is MergeViewModel vmList)
+            if (DataContext is MergeViewModel reorderVm)
             {
                 // This index is looked up from the hovered row, while the source index comes from
                 // the view model's Files list.
                 var targetIndex = FilesListBox.IndexFromContainer(hovered);
-                var sourceIndex = vmList.Files.IndexOf(_draggedData);
+                var sourceIndex = reorderVm.Files.IndexOf(_draggedData);
 
                 var hoverPos = e.GetPosition(hovered);
                 var insertBefore = hoverPos.Y < hovered.Bounds.Height / 2;
@@ -313,12 +313,12 @@ public partial class MergeView : UserControl
                         newIndex--;
                     }
                     // Clamping keeps the target between 0 and the last index.
-                    newIndex = Math.Clamp(newIndex, 0, vmList.Files.Count - 1);
+                    newIndex = Math.Clamp(newIndex, 0, reorderVm.Files.Count - 1);
 
-                    vmList.MoveFile(sourceIndex, newIndex);
+                    reorderVm.MoveFile(sourceIndex, newIndex);
 
                     // Reselects the moved file so the selection follows it.
-                    vmList.SelectedFile = _draggedData;
+                    reorderVm.SelectedFile = _draggedData;
                 }
             }
         }
@@ -392,7 +392,7 @@ public partial class MergeView : UserControl
     {
         // Needs a non-blank output path whose folder still exists; otherwise the click does
         // nothing.
-        if (base.DataContext is not MergeViewModel vm || string.IsNullOrWhiteSpace(vm.CompletedOutputPath))
+        if (DataContext is not MergeViewModel vm || string.IsNullOrWhiteSpace(vm.CompletedOutputPath))
         {
             return;
         }
@@ -409,7 +409,7 @@ public partial class MergeView : UserControl
     private void OpenOutputFile_Click(object? sender, RoutedEventArgs e)
     {
         // Opens the output only while the file still exists on disk.
-        if (base.DataContext is not MergeViewModel vm ||
+        if (DataContext is not MergeViewModel vm ||
             string.IsNullOrWhiteSpace(vm.CompletedOutputPath) ||
             !File.Exists(vm.CompletedOutputPath))
         {
