@@ -78,7 +78,7 @@ public partial class RotateView : UserControl
             }
         });
         // Page-number and angle badges in unselected items share the same badge background brush.
-        // The rules at 73 and 77 swap both to blue once the item is selected.
+        // The selected-item rules below swap both to blue.
         Styles.Add(new Style(x => QueueItem(x).Descendant().OfType<Border>().Name("PageBadge"))
         {
             Setters = { new Setter(Border.BackgroundProperty, new DynamicResourceExtension("BadgeBackgroundBrush")) }
