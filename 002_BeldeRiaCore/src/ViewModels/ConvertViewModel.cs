@@ -166,11 +166,10 @@ public partial class ConvertViewModel : ViewModelBase
             // InputPath is assigned before the page count is read, so it keeps the new path even
             // when loading fails and SelectedFile ends up null.
             InputPath = path;
-            var fullPath = path;
             // The page count is read on the thread pool so a large PDF does not block the UI; an
             // exception from the read lands in the catch below.
             var pageCount = await Task.Run(() => _pdfService.GetPageCount(path));
-            SelectedFile = new PdfFileInfo(fullPath, pageCount);
+            SelectedFile = new PdfFileInfo(path, pageCount);
             // Output suggestions restart from the new input file's folder.
             OutputDir = Path.GetDirectoryName(path) ?? string.Empty;
             _suggestedOutputDirectory = OutputDir;

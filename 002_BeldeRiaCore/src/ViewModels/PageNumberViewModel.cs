@@ -160,11 +160,10 @@ namespace BeldeRia.Core.ViewModels
                 // InputPath is set before the page count is read, so after a failure it still
                 // holds the rejected path while SelectedFile is null.
                 InputPath = path;
-                var filePath = path;
                 // The page count is read on the thread pool. Any exception it throws is caught
                 // below and reported as an Error state.
                 var pageCount = await Task.Run(() => _pdfService.GetPageCount(path));
-                SelectedFile = new PdfFileInfo(filePath, pageCount);
+                SelectedFile = new PdfFileInfo(path, pageCount);
                 // Saving defaults to the folder of the input PDF, and retry no longer writes to the
                 // previous file's output.
                 _suggestedOutputDirectory = Path.GetDirectoryName(path) ?? string.Empty;

@@ -122,11 +122,9 @@ public partial class SecurityViewModel : ViewModelBase
     {
         get
         {
-            var mode = IsProtectMode()
+            return IsProtectMode()
                 ? TL("Protect the selected PDF with the password you provide.")
                 : TL("Unlock the selected PDF with the password you provide.");
-
-            return mode;
         }
     }
 
@@ -168,11 +166,10 @@ public partial class SecurityViewModel : ViewModelBase
             // InputPath is set before loading, so if loading throws, it keeps the new path while
             // SelectedFile is cleared and CanRunSecurity stays false.
             InputPath = path!;
-            var selectedPath = path!;
             // Reads the page count on the thread pool; any exception, such as an unreadable PDF,
             // lands in the catch.
             var pageCount = await Task.Run(() => _pdfService.GetPageCount(path!));
-            SelectedFile = new PdfFileInfo(selectedPath, pageCount);
+            SelectedFile = new PdfFileInfo(path!, pageCount);
             // The input's folder becomes the default save folder, and retry no longer writes to the
             // previous file's output.
             _suggestedOutputDirectory = Path.GetDirectoryName(path!) ?? string.Empty;

@@ -165,11 +165,10 @@ public partial class WatermarkViewModel : ViewModelBase
         try
         {
             InputPath = path;
-            string fileName = path;
             // Page counting runs on the thread pool so a large PDF does not hold the calling
             // thread. If it throws, the catch below clears the selection.
             int pageCount = await Task.Run(() => _pdfService.GetPageCount(path));
-            SelectedFile = new PdfFileInfo(fileName, pageCount);
+            SelectedFile = new PdfFileInfo(path, pageCount);
 
             // The source PDF's folder becomes the default save folder until a later save records a
             // different one.
