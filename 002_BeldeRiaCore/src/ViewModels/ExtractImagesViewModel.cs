@@ -287,7 +287,7 @@ public partial class ExtractImagesViewModel : ViewModelBase
                 throw new InvalidOperationException(errOut);
             }
                 
-            var success_msg = $"{TL("Operation completed successfully.")}\n{TL("Saved extracted images to")} {outputDirectory}";
+            var successMessage = $"{TL("Operation completed successfully.")}\n{TL("Saved extracted images to")} {outputDirectory}";
             // The input decision is evaluated again here rather than reused from
             // ValidateInputFile, so the note reflects the file as it is now.
             var resultNote = FreemiumPolicy.BuildResultNote(
@@ -296,11 +296,11 @@ public partial class ExtractImagesViewModel : ViewModelBase
 
             if (!string.IsNullOrWhiteSpace(resultNote))
             {
-                success_msg += "\n" + resultNote;
+                successMessage += "\n" + resultNote;
             }
                 
             CompletedOutputPath = outputDirectory;
-            SetResult(success_msg);
+            SetResult(successMessage);
             // The workflow message is left empty on success; the full text goes through SetResult
             // instead.
             SetWorkflowState(ToolWorkflowState.Success, TL("Extraction complete"), string.Empty);

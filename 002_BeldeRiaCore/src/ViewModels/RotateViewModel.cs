@@ -479,7 +479,7 @@ public partial class RotateViewModel : ViewModelBase
         {
             // Labels are built from OriginalNumber with the current language's format, and this
             // runs again whenever the language changes.
-            page.Label = $"{string.Format(TL("Page {0}"), page.OriginalNumber)}";
+            page.Label = string.Format(TL("Page {0}"), page.OriginalNumber);
             page.NotifyLocalizedProperties();
         }
     }

@@ -219,11 +219,11 @@ public partial class SplitViewModel : ViewModelBase
             // Builds the expected name for every page, so report.pdf with 3 pages gives
             // report_page1.pdf to report_page3.pdf in the chosen folder, and hands them to the
             // resolver to detect files that already exist.
-            var conflicts = Enumerable.Range(1, pageCount)
+            var outputPaths = Enumerable.Range(1, pageCount)
                 .Select(pageNumber => Path.Combine(outputDir, $"{baseName}_page{pageNumber}{fileExt}"))
                 .ToList();
 
-            var outputResolution = await OutputPathResolver.ResolveBatchAsync(_dialogs, conflicts, outputDir);
+            var outputResolution = await OutputPathResolver.ResolveBatchAsync(_dialogs, outputPaths, outputDir);
             // Cancelling at the overwrite prompt shows an error state but leaves the remembered
             // folders unchanged, since nothing has been written.
             if (outputResolution.IsCancelled)
