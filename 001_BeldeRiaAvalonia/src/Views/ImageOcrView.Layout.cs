@@ -244,7 +244,7 @@ public partial class ImageOcrView : UserControl
   /// <summary>
   /// Returns true at the first file with a listed extension, compared case-insensitively, or the
   /// first folder that has such a file anywhere below it. Returns false when there is no view model
-  /// or CanAddFiles is false.
+  /// or CanInteractWithQueue is false.
   /// </summary>
   private bool ContainsSupportedFiles(DragEventArgs e)
   {

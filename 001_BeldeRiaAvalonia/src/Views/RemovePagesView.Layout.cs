@@ -249,9 +249,9 @@ public partial class RemovePagesView : UserControl
     private Control BuildQueueCard(NameScope nameScope)
     {
         // SelectedItem binds to SelectedPage. This is the two-way link that lets a click in the
-        // list drive the whole side panel. IsEnabled follows IsIdle, so selection is locked while
-        // work is running. The item template ignores its arguments and builds the same tree for
-        // every item; each PageItem reaches that tree through the DataContext.
+        // list drive the whole side panel. IsEnabled follows CanEditInputs, so selection is locked
+        // while work is running. The item template ignores its arguments and builds the same tree
+        // for every item; each PageItem reaches that tree through the DataContext.
         var pagesListBox = new ListBox
         {
             Name = "PagesListBox",
@@ -304,7 +304,7 @@ public partial class RemovePagesView : UserControl
                             {
                                 new Button
                                 {
-                                    // The orb is itself a button bound to SelectPdfCommand, so
+                                    // The orb is itself a button bound to PickInputFileCommand, so
                                     // clicking the icon does the same thing as the "Browse PDF"
                                     // and "Select PDF" buttons. Its transparent background, zero
                                     // border, zero padding and zero minimum sizes strip the button
@@ -369,9 +369,9 @@ public partial class RemovePagesView : UserControl
                         {
                             new Button
                             {
-                                // A second entry point to SelectPdfCommand inside the empty state.
-                                // It sits outside the IsIdle-gated toolbar, so its availability
-                                // depends on the command itself.
+                                // A second entry point to PickInputFileCommand inside the empty
+                                // state. It sits outside the CanEditInputs-gated toolbar, so its
+                                // availability depends on the command itself.
                                 Classes = { "secondary" },
                                 Content = "Browse PDF",
                                 [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
@@ -409,9 +409,9 @@ public partial class RemovePagesView : UserControl
                 {
                     new Grid
                     {
-                        // The whole toolbar block is disabled while IsIdle is false. This blocks
-                        // loading another PDF or restoring pages during processing, alongside the
-                        // IsIdle gate on the list.
+                        // The whole toolbar block is disabled while CanEditInputs is false. This
+                        // blocks loading another PDF or restoring pages during processing,
+                        // alongside the CanEditInputs gate on the list.
                         RowDefinitions = new RowDefinitions("Auto,Auto"),
                         RowSpacing = 12,
                         [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
@@ -455,7 +455,7 @@ public partial class RemovePagesView : UserControl
                                     {
                                         // The page-count badge sits in a row that appears only
                                         // with a loaded document. Its value text comes
-                                        // preformatted from TotalPagesText.
+                                        // from PageCount.
                                         Label = "Pages",
                                         [!StatBadge.ValueProperty] = new Binding("PageCount"),
                                     },
@@ -657,8 +657,8 @@ public partial class RemovePagesView : UserControl
                                                 {
                                                     new StatBadge
                                                     {
-                                                        // Reads PageNumber through SelectedPage and shows
-                                                        // "-" in place of a null page number.
+                                                        // Reads OriginalNumber through SelectedPage and
+                                                        // shows "-" in place of a null page number.
                                                         Label = "Page",
                                                         [!StatBadge.ValueProperty] = new Binding("SelectedPage.OriginalNumber") { TargetNullValue = "-" },
                                                     },
@@ -684,9 +684,9 @@ public partial class RemovePagesView : UserControl
 
     /// <summary>
     /// Builds the action area. It holds a hint and the Remove Pages button (shown by
-    /// ShowRemoveAction and enabled by CanRemove), a processing block (IsProcessing), a completed
-    /// block (IsCompleted) and an error block (HasError). Each block has its own visibility
-    /// binding, so which combination appears depends entirely on how those flags are set.
+    /// IsIdleState and enabled by CanRemovePages), a processing block (IsProcessingState), a
+    /// completed block (IsSuccessState) and an error block (IsErrorState). Each block has its own
+    /// visibility binding, so which combination appears depends entirely on how those flags are set.
     /// </summary>
     private Control BuildActionPanel()
     {
@@ -708,12 +708,12 @@ public partial class RemovePagesView : UserControl
             Content = "Open File",
         };
         // Like the folder button, this is only reachable through the completed block, which shows
-        // only while IsCompleted is true.
+        // only while IsSuccessState is true.
         openFileButton.Click += OpenOutputFile_Click;
 
         // The panel goes in row 1 of the side grid, under the scroll viewer. The final Remove
-        // Pages button has an explicit IsEnabled binding to CanRemove, so it is enabled only when
-        // both CanRemove and its command allow it.
+        // Pages button has an explicit IsEnabled binding to CanRemovePages, so it is enabled only
+        // when both CanRemovePages and its command allow it.
         return new Border
         {
             [Grid.RowProperty] = 1,
@@ -726,7 +726,7 @@ public partial class RemovePagesView : UserControl
                 {
                     new TextBlock
                     {
-                        // This hint and the Remove Pages button share the ShowRemoveAction
+                        // This hint and the Remove Pages button share the IsIdleState
                         // binding, so they appear and disappear together.
                         Text = "Mark pages for removal from the queue, then save the cleaned PDF.",
                         Classes = { "subtle-text" },
@@ -754,9 +754,9 @@ public partial class RemovePagesView : UserControl
                                     {
                                         new TextBlock
                                         {
-                                            // StatusTitle and StatusMessage are also bound by the
-                                            // error block. Both blocks show the same text whenever
-                                            // both flags are set.
+                                            // WorkflowTitle and WorkflowMessage are also bound by
+                                            // the error block. Both blocks show the same text
+                                            // whenever both flags are set.
                                             [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                             Classes = { "body-text" },
                                             FontWeight = FontWeight.SemiBold,
@@ -788,8 +788,8 @@ public partial class RemovePagesView : UserControl
                             {
                                 new StackPanel
                                 {
-                                    // The completed block confirms the save, shows OutputPath with
-                                    // wrapping for long paths, and offers the open-folder,
+                                    // The completed block confirms the save, shows CompletedOutputPath
+                                    // with wrapping for long paths, and offers the open-folder,
                                     // open-file and Remove Again actions.
                                     Spacing = 4,
                                     Children =
@@ -849,8 +849,8 @@ public partial class RemovePagesView : UserControl
                             {
                                 new StackPanel
                                 {
-                                    // The error block reuses StatusTitle as its heading and shows
-                                    // StatusMessage under a "Reason:" label. Unlike the processing
+                                    // The error block reuses WorkflowTitle as its heading and shows
+                                    // WorkflowMessage under a "Reason:" label. Unlike the processing
                                     // block, it wraps the message so longer error text stays
                                     // readable.
                                     Spacing = 4,

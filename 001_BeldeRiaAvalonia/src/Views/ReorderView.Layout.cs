@@ -215,7 +215,7 @@ namespace BeldeRia.Avalonia.Views
             };
             queueCard.Content = queueGrid;
 
-            // Binding IsEnabled here disables both buttons at once whenever IsNotBusy is false.
+            // Binding IsEnabled here disables both buttons at once whenever CanEditPages is false.
             var actionsGrid = new Grid
             {
                 RowDefinitions = new RowDefinitions("Auto,Auto"),
@@ -259,7 +259,7 @@ namespace BeldeRia.Avalonia.Views
             Grid.SetRow(statsPanel, 1);
             actionsGrid.Children.Add(statsPanel);
 
-            // The label is fixed; the value is the ready-made PageCountText string from the data
+            // The label is fixed; the value is the ready-made PageCount number from the data
             // context.
             statsPanel.Children.Add(new StatBadge
             {
@@ -292,7 +292,7 @@ namespace BeldeRia.Avalonia.Views
 
             // SelectedItem binds two-way by default, so clicking an item writes SelectedPage, and
             // a change to SelectedPage from the data context moves the selection. The list is also
-            // disabled while IsNotBusy is false.
+            // disabled while CanEditPages is false.
             var pagesListBox = new ListBox
             {
                 Name = "PagesListBox",
@@ -337,8 +337,8 @@ namespace BeldeRia.Avalonia.Views
 
         /// <summary>
         /// Builds the centred placeholder for the no-PDF state. The orb and the Browse PDF button
-        /// both bind SelectPdfCommand, the same command as the Select PDF button above the list, so
-        /// all three act alike.
+        /// both bind PickInputFileCommand, the same command as the Select PDF button above the
+        /// list, so all three act alike.
         /// </summary>
         private static Control CreateEmptyState(NameScope nameScope)
         {
@@ -445,8 +445,8 @@ namespace BeldeRia.Avalonia.Views
             };
             emptyStack.Children.Add(browseStack);
 
-            // A labelled button bound to the same SelectPdfCommand as the orb, with MinWidth 160
-            // keeping it from collapsing to the width of its text.
+            // A labelled button bound to the same PickInputFileCommand as the orb, with MinWidth
+            // 160 keeping it from collapsing to the width of its text.
             browseStack.Children.Add(new Button
             {
                 Classes = { "secondary" },
@@ -475,7 +475,8 @@ namespace BeldeRia.Avalonia.Views
         /// Builds the right column, which is visible only when HasPages is true. Row 0 scrolls the
         /// active-page and preview cards. Row 1 holds the actions card outside the scroll viewer,
         /// so the save and status controls stay on screen however tall the content above grows.
-        /// Which action controls show depends on IsIdle, IsProcessing, IsCompleted and IsFailed.
+        /// Which action controls show depends on IsIdleState, IsProcessingState, IsSuccessState and
+        /// IsErrorState.
         /// </summary>
         private Control CreateSidePane(NameScope nameScope)
         {
@@ -520,8 +521,8 @@ namespace BeldeRia.Avalonia.Views
             var actionsStack = new StackPanel { Spacing = 10 };
             actionsCard.Child = actionsStack;
 
-            // An instruction line shown only while IsIdle is true, together with the move and save
-            // buttons.
+            // An instruction line shown only while IsIdleState is true, together with the move and
+            // save buttons.
             actionsStack.Children.Add(new TextBlock
             {
                 Text = "Use the page queue controls to fine-tune order, then save the updated PDF.",
@@ -555,8 +556,8 @@ namespace BeldeRia.Avalonia.Views
             Grid.SetColumn(moveDownButton, 1);
             moveGrid.Children.Add(moveDownButton);
 
-            // Stretches to the card width and, like the move buttons, is visible only while IsIdle
-            // is true.
+            // Stretches to the card width and, like the move buttons, is visible only while
+            // IsIdleState is true.
             actionsStack.Children.Add(new Button
             {
                 Classes = { "primary" },
@@ -706,8 +707,9 @@ namespace BeldeRia.Avalonia.Views
         }
 
         /// <summary>
-        /// Status card for IsProcessing. Its title and detail bind StatusTitle and StatusDetail,
-        /// the same paths the failed card uses, so one pair of properties serves both states.
+        /// Status card for IsProcessingState. Its title and detail bind WorkflowTitle and
+        /// WorkflowMessage, the same paths the failed card uses, so one pair of properties serves
+        /// both states.
         /// </summary>
         private static Control CreateProcessingCard()
         {
@@ -745,8 +747,9 @@ namespace BeldeRia.Avalonia.Views
         }
 
         /// <summary>
-        /// Success card for IsCompleted. It shows OutputPath, wires the two open buttons to Click
-        /// handlers on this view instead of commands, and binds Save Again to SaveAgainCommand.
+        /// Success card for IsSuccessState. It shows CompletedOutputPath, wires the two open
+        /// buttons to Click handlers on this view instead of commands, and binds Save Again to
+        /// ResetReorderStateCommand.
         /// </summary>
         private Control CreateCompletedCard()
         {
@@ -824,8 +827,8 @@ namespace BeldeRia.Avalonia.Views
         }
 
         /// <summary>
-        /// Failure card for IsFailed. It reuses StatusTitle and StatusDetail for the heading and
-        /// the reason, and binds Retry and Choose Location to commands.
+        /// Failure card for IsErrorState. It reuses WorkflowTitle and WorkflowMessage for the
+        /// heading and the reason, and binds Retry and Choose Location to commands.
         /// </summary>
         private static Control CreateFailedCard()
         {
@@ -1020,8 +1023,8 @@ namespace BeldeRia.Avalonia.Views
 
         /// <summary>
         /// Makes a stretching button whose content is a single glyph in IconFont and whose Command
-        /// binds to the given path on the data context. For example, passing MoveDownCommand yields
-        /// the second move button.
+        /// binds to the given path on the data context. For example, passing
+        /// MoveSelectedDownCommand yields the second move button.
         /// </summary>
         private static Button CreateIconButton(string glyph, string commandPath)
         {

@@ -4,9 +4,9 @@
  * then assembles the controls. The styles colour the page queue and the empty-state card, and
  * selected queue items get stronger colours. The controls are a header with a status line, a page
  * queue with an empty state, a rotated preview, and status panels for processing, completion and
- * failure. Panel visibility and enabled state follow view-model flags such as HasDocument, IsIdle,
- * IsProcessing, IsCompleted and IsFailed. The builder ends by registering the key controls in a
- * name scope, so they can be looked up by name afterwards.
+ * failure. Panel visibility and enabled state follow view-model flags such as HasPages,
+ * IsIdleState, IsProcessingState, IsSuccessState and IsErrorState. The builder ends by registering
+ * the key controls in a name scope, so they can be looked up by name afterwards.
  */
 using Avalonia;
 using Avalonia.Controls;
@@ -182,10 +182,10 @@ public partial class RotateView : UserControl
         };
 
         // The page queue. Pages feeds the items, and SelectedItem is bound to SelectedPage, which
-        // drives the preview, the Active Page badges and the selected styling. IsIdle disables the
-        // whole list while work runs. Horizontal scrolling is turned off, so the panel from
-        // CreatePagesItemsPanel is measured against the visible width. Each RotatePageItem is
-        // drawn by CreatePageItemView.
+        // drives the preview, the Active Page badges and the selected styling. CanEditInputs
+        // disables the whole list while work runs. Horizontal scrolling is turned off, so the panel
+        // from PagesItemsPanel is measured against the visible width. Each RotatePageItem is drawn
+        // by CreatePageItemView.
         var pagesListBox = new ListBox
         {
             Name = "PagesListBox",
@@ -199,7 +199,7 @@ public partial class RotateView : UserControl
             ItemTemplate = new FuncDataTemplate<RotatePageItem>((item, scope) => CreatePageItemView(item, scope))
         };
 
-        // Shown only while HasDocument is false; the leading "!" in the binding path negates the
+        // Shown only while HasPages is false; the leading "!" in the binding path negates the
         // value. It shares a grid cell with the queue list and is added after it, so it draws on
         // top of the empty list. The -36 top margin lifts it slightly above centre.
         var emptyState = new Border
@@ -232,7 +232,7 @@ public partial class RotateView : UserControl
                                 new Button
                                 {
                                     // The orb, the Browse PDF button below and the Select PDF
-                                    // button in the card all bind SelectPdfCommand. Any of them
+                                    // button in the card all bind PickInputFileCommand. Any of them
                                     // starts the same document selection.
                                     [!Button.CommandProperty] = new Binding("PickInputFileCommand"),
                                     HorizontalAlignment = HorizontalAlignment.Center,
@@ -292,7 +292,7 @@ public partial class RotateView : UserControl
                         {
                             new Button
                             {
-                                // A second way into SelectPdfCommand, given a 160-pixel minimum
+                                // A second way into PickInputFileCommand, given a 160-pixel minimum
                                 // width. It sits above a muted note that the queue and preview
                                 // appear after loading.
                                 Classes = { "secondary" },
@@ -332,8 +332,8 @@ public partial class RotateView : UserControl
                     new Grid
                     {
                         // The IsEnabled binding on this grid disables both action buttons and the
-                        // stat row while IsIdle is false. The user cannot pick another file or
-                        // reset while a save runs.
+                        // stat row while CanEditInputs is false. The user cannot pick another file
+                        // or reset while a save runs.
                         RowDefinitions = new RowDefinitions("Auto,Auto"),
                         RowSpacing = 12,
                         [!InputElement.IsEnabledProperty] = new Binding("CanEditInputs"),
@@ -351,9 +351,9 @@ public partial class RotateView : UserControl
                                 {
                                     new Button
                                     {
-                                        // Select PDF triggers SelectPdfCommand. Reset Rotation
-                                        // triggers ResetCommand, the same command the Rotate Again
-                                        // button uses after a successful save.
+                                        // Select PDF triggers PickInputFileCommand. Reset Rotation
+                                        // triggers ResetRotationStateCommand, the same command the
+                                        // Rotate Again button uses after a successful save.
                                         Classes = { "primary" },
                                         Content = "Select PDF",
                                         [!Button.CommandProperty] = new Binding("PickInputFileCommand")
@@ -378,7 +378,7 @@ public partial class RotateView : UserControl
                                     new StatBadge
                                     {
                                         // Page count badge, shown only once a document is loaded.
-                                        // PageCountText is already text, so the view does no
+                                        // PageCount is bound as it is, so the view does no
                                         // formatting.
                                         Label = "Pages",
                                         [!StatBadge.ValueProperty] = new Binding("PageCount")
@@ -543,8 +543,8 @@ public partial class RotateView : UserControl
                                                 {
                                                     new StatBadge
                                                     {
-                                                        // RotatedCountText is shown as given, so the count
-                                                        // of changed pages is formatted by the view model.
+                                                        // RotatedPageCount is shown as given, so the count
+                                                        // of changed pages appears as a plain number.
                                                         Label = "Rotated",
                                                         [!StatBadge.ValueProperty] = new Binding("RotatedPageCount")
                                                     }
@@ -621,7 +621,7 @@ public partial class RotateView : UserControl
                         {
                             new TextBlock
                             {
-                                // Hint above the Rotate PDF button. It shares the ShowRotateAction
+                                // Hint above the Rotate PDF button. It shares the IsIdleState
                                 // flag with that button, so the two always appear and disappear
                                 // together.
                                 Text = "Queue the page rotations you need, then save the updated PDF.",
@@ -647,9 +647,10 @@ public partial class RotateView : UserControl
                                             {
                                                 new TextBlock
                                                 {
-                                                    // StatusTitle and StatusDetail are also bound by the
-                                                    // failure panel. Which meaning they carry depends on
-                                                    // which state flag is currently showing its panel.
+                                                    // WorkflowTitle and WorkflowMessage are also bound
+                                                    // by the failure panel. Which meaning they carry
+                                                    // depends on which state flag is currently showing
+                                                    // its panel.
                                                     [!TextBlock.TextProperty] = new Binding("WorkflowTitle"),
                                                     Classes = { "body-text" },
                                                     FontWeight = FontWeight.SemiBold
@@ -759,8 +760,8 @@ public partial class RotateView : UserControl
                                             {
                                                 new Button
                                                 {
-                                                    // Retry runs RetryCommand. Choose Location runs
-                                                    // ChooseLocationCommand, offered next to it as
+                                                    // Retry runs RetryRotateCommand. Choose Location runs
+                                                    // ChooseOutputLocationCommand, offered next to it as
                                                     // another way out of a failed save.
                                                     Classes = { "primary" },
                                                     [!Button.CommandProperty] = new Binding("RetryRotateCommand"),
